@@ -1,0 +1,18 @@
+/*
+ * Code-behind that loads the yellow theme's fonts and colours from the paired XAML into this
+ * dictionary.
+ */
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Victoria.DelegateApp.Portable
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ResourcesYellow : ResourceDictionary
+    {
+        public ResourcesYellow()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,225 @@
+using Syncfusion.ListView.XForms;
+using Victoria.DelegateApp.Portable.Infrastructure.Table;
+using Victoria.DelegateApp.Portable.Views.Management;
+using Victoria.DelegateApp.Portable.Views.Training;
+using Victoria.DelegateApp.Portable.Views.Meeting;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Victoria.DelegateApp.Portable.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class AffectationDetailPage : ContentPage
+    {
+        public AffectationDetailPage()
+        {
+            InitializeComponent();
+        }
+
+        private void InitializeComponent()
+        {
+            AffectationDetailPageRef = this;
+            BackgroundColor = Color.White;
+
+            // Navigation bar title: demo date and main contact
+            var titleDateLabel = new Label { FontSize = 13 };
+            titleDateLabel.SetBinding(Label.TextProperty, new Binding("Demo.DemoDate", stringFormat: "{0:dd/MM/yyyy HH:mm}"));
+
+            var titleContactLabel = new Label { FontSize = 13 };
+            titleContactLabel.SetBinding(Label.TextProperty, new Binding("Demo.MainContact.DisplayName"));
+
+            var titleView = new StackLayout
+            {
+                Orientation = StackOrientation.Horizontal,
+                Margin = new Thickness(10, 5, 0, 5),
+                VerticalOptions = LayoutOptions.Center
+            };
+            titleView.Children.Add(titleDateLabel);
+            titleView.Children.Add(titleContactLabel);
+            NavigationPage.SetTitleView(this, titleView);
+
+            var rootGrid = new Grid
+            {
+                Padding = new Thickness(0),
+                Margin = new Thickness(0, 0, 0, 20),
+                VerticalOptions = LayoutOptions.FillAndExpand,
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                RowSpacing = 0
+            };
+            rootGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            rootGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            rootGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
+
+            // Offline banner
+            var offlineBanner = new StackLayout
+            {
+                BackgroundColor = Color.Red,
+                Margin = new Thickness(0, 5),
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                Padding = new Thickness(0, 5)
+            };
+            offlineBanner.SetBinding(VisualElement.IsVisibleProperty, new Binding("IsConnected", converter: new NotBooleanConverter()));
+            var offlineLabel = new Label
+            {
+                TextColor = Color.White,
+                HorizontalTextAlignment = TextAlignment.Center
+            };
+            offlineLabel.SetBinding(Label.TextProperty, new Binding("Loc[Error_PleaseDoConnectToInternet]"));
+            offlineBanner.Children.Add(offlineLabel);
+            Grid.SetRow(offlineBanner, 0);
+            rootGrid.Children.Add(offlineBanner);
+
+            // Demo header
+            var header = new StackLayout
+            {
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                VerticalOptions = LayoutOptions.Start,
+                Padding = new Thickness(10)
+            };
+            header.SetDynamicResource(VisualElement.BackgroundColorProperty, "Theme3");
+
+            var headerTitle = new Label
+            {
+                FontSize = 30,
+                Margin = new Thickness(0, 0, 0, 10),
+                HorizontalTextAlignment = TextAlignment.Center
+            };
+            headerTitle.SetBinding(Label.TextProperty, new Binding("Loc[Label_DemoAffectation]"));
+            headerTitle.SetDynamicResource(Label.FontFamilyProperty, "HumanRegulatFont");
+            header.Children.Add(headerTitle);
+
+            var dateRow = new StackLayout
+            {
+                Orientation = StackOrientation.Horizontal,
+                Spacing = 0,
+                HorizontalOptions = LayoutOptions.Center
+            };
+            dateRow.Children.Add(new Image
+            {
+                Source = ImageSource.FromFile("picto_calendar.png"),
+                WidthRequest = 16,
+                Margin = new Thickness(5, 0)
+            });
+            var dateLabel = new Label
+            {
+                FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)),
+                HorizontalTextAlignment = TextAlignment.Center,
+                HorizontalOptions = LayoutOptions.CenterAndExpand
+            };
+            dateLabel.SetBinding(Label.TextProperty, new Binding("Demo.DemoDate", stringFormat: "{0:dd/MM/yyyy}"));
+            dateRow.Children.Add(dateLabel);
+            dateRow.Children.Add(new Image
+            {
+                Source = ImageSource.FromFile("picto_clock.png"),
+                WidthRequest = 16,
+                Margin = new Thickness(10, 0, 5, 0)
+            });
+            var timeLabel = new Label
+            {
+                FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)),
+                HorizontalTextAlignment = TextAlignment.Center,
+                HorizontalOptions = LayoutOptions.CenterAndExpand
+            };
+            timeLabel.SetBinding(Label.TextProperty, new Binding("Demo.DemoDate", stringFormat: "{0:HH:mm}"));
+            dateRow.Children.Add(timeLabel);
+            header.Children.Add(dateRow);
+
+            var contactBlock = new StackLayout { HorizontalOptions = LayoutOptions.Center };
+            var contactNameLabel = new Label
+            {
+                FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
+                VerticalTextAlignment = TextAlignment.Center,
+                HorizontalTextAlignment = TextAlignment.Center
+            };
+            contactNameLabel.SetBinding(Label.TextProperty, new Binding("Demo.MainContact.DisplayName"));
+            contactBlock.Children.Add(contactNameLabel);
+            var contactLocationLabel = new Label
+            {
+                FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
+                Margin = new Thickness(0, -4, 0, 0),
+                VerticalTextAlignment = TextAlignment.Center,
+                HorizontalTextAlignment = TextAlignment.Center
+            };
+            contactLocationLabel.SetBinding(Label.TextProperty, new Binding("Demo.MainContact.DisplayLocation"));
+            contactBlock.Children.Add(contactLocationLabel);
+            header.Children.Add(contactBlock);
+
+            var badgeRow = new StackLayout
+            {
+                Orientation = StackOrientation.Horizontal,
+                HorizontalOptions = LayoutOptions.CenterAndExpand
+            };
+
+            var statusFrame = new Frame
+            {
+                CornerRadius = 5,
+                HasShadow = false,
+                HorizontalOptions = LayoutOptions.Center,
+                Padding = new Thickness(5)
+            };
+            statusFrame.SetBinding(VisualElement.BackgroundColorProperty, new Binding("Demo", converter: new DemoStatusToColorConverter()));
+            var statusLabel = new Label
+            {
+                FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
+                VerticalTextAlignment = TextAlignment.Center,
+                HorizontalTextAlignment = TextAlignment.Center,
+                TextColor = Color.White
+            };
+            statusLabel.SetBinding(Label.TextProperty, new Binding("Demo", converter: new DemoStatusToLabelConverter()));
+            statusFrame.Content = statusLabel;
+            badgeRow.Children.Add(statusFrame);
+
+            var shopFrame = new Frame
+            {
+                CornerRadius = 5,
+                HasShadow = false,
+                HorizontalOptions = LayoutOptions.Center,
+                Padding = new Thickness(5)
+            };
+            shopFrame.SetBinding(VisualElement.IsVisibleProperty, new Binding("Demo.Shop", converter: new TrueIfNotNullOrEmptyConverter()));
+            var shopContent = new StackLayout
+            {
+                Orientation = StackOrientation.Horizontal,
+                HorizontalOptions = LayoutOptions.Center
+            };
+            var shopCaptionLabel = new Label
+            {
+                FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
+                VerticalTextAlignment = TextAlignment.Center
+            };
+            shopCaptionLabel.SetBinding(Label.TextProperty, new Binding("Loc[Label_Shop]"));
+            shopContent.Children.Add(shopCaptionLabel);
+            var shopNameLabel = new Label
+            {
+                FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
+                VerticalTextAlignment = TextAlignment.Center
+            };
+            shopNameLabel.SetBinding(Label.TextProperty, new Binding("Demo.Shop"));
+            shopContent.Children.Add(shopNameLabel);
+            shopFrame.Content = shopContent;
+            badgeRow.Children.Add(shopFrame);
+
+            header.Children.Add(badgeRow);
+            Grid.SetRow(header, 1);
+            rootGrid.Children.Add(header);
+
+            // Kits listing
+            var kitsListing = new SfListView
+            {
+                ItemSize = 250,
+                VerticalOptions = LayoutOptions.FillAndExpand,
+                BackgroundColor = Color.White,
+                SelectionMode = Syncfusion.ListView.XForms.SelectionMode.Multiple,
+                Orientation = Syncfusion.ListView.XForms.Orientation.Horizontal
+            };
+            kitsListing.SetBinding(SfListView.ItemsSourceProperty, new Binding("Kits"));
+            kitsListing.ItemTemplate = new DataTemplate(LoadKitTemplate);
+            AffectationsListing = kitsListing;
+            Grid.SetRow(kitsListing, 2);
+            rootGrid.Children.Add(kitsListing);
+
+            Content = rootGrid;
+        }
+    }
+}
