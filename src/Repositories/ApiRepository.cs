@@ -3,6 +3,7 @@ using Xamarin.Forms;
 using Refit;
 using Victoria.DelegateApp.Portable.Infrastructure;
 using Victoria.DelegateApp.Portable.Interfaces;
+using Victoria.DelegateApp.Portable.Models.Common;
 using Victoria.DelegateApp.Portable.Infrastructure.Messages;
 using System.Net.Http;
 using Victoria.DelegateApp.Portable.Infrastructure.Exceptions;
@@ -28,6 +29,7 @@ namespace Victoria.DelegateApp.Portable.Repositories
         public IApi Api { get; private set; }
         public IIdentityApi IdentityApi { get; private set; }
         public string CurrentContext { get; set; }
+        private string TokenAddress => string.IsNullOrEmpty(AppConfig.ServerBase) ? "https://identity.sample-shop.example/connect/token" : AppConfig.ServerBase + "/connect/token";
         private HttpClient _httpClient;
         private HttpClient _httpIdentityClient;
 
@@ -98,7 +100,7 @@ namespace Victoria.DelegateApp.Portable.Repositories
 
             var response = await _httpIdentityClient.RequestRefreshTokenAsync(new RefreshTokenRequest()
             {
-                Address = "https://identity.sample-shop.example/connect/token",
+                Address = TokenAddress,
                 ClientId = "YOUR_CLIENT_ID",
                 ClientSecret = "YOUR_CLIENT_SECRET",
                 RefreshToken = _appState.UserInfo.Tokens.RefreshToken
@@ -130,7 +132,7 @@ namespace Victoria.DelegateApp.Portable.Repositories
         {
             return await _httpIdentityClient.RequestPasswordTokenAsync(new PasswordTokenRequest
             {
-                Address = "https://identity.sample-shop.example/connect/token",
+                Address = TokenAddress,
                 ClientId = "YOUR_CLIENT_ID",
                 ClientSecret = "YOUR_CLIENT_SECRET",
                 UserName = userName,

@@ -1,6 +1,7 @@
 using System;
 using Victoria.DelegateApp.Portable.Infrastructure;
 using Victoria.DelegateApp.Portable.Interfaces;
+using Victoria.DelegateApp.Portable.Models.Common;
 using System.Net.Http;
 using System.IO;
 using System.Collections.Generic;
@@ -42,7 +43,7 @@ namespace Victoria.DelegateApp.Portable.Repositories
         /// </summary>
         private CloudBlobContainer GetContainer(StorageContainerType containerType)
         {
-            var client = CloudStorageAccount.Parse("[KEY]").CreateCloudBlobClient();
+            var client = CloudStorageAccount.Parse(AppConfig.StorageConnectionString).CreateCloudBlobClient();
             return client.GetContainerReference(containerType.ToString().ToLower());
         }
 

@@ -19,6 +19,17 @@ namespace Victoria.DelegateApp.Portable.Models.Common
 
         public const string AUTHORITY = "https://identity.delegates-fr.example/";
         public const string REFRESH_ENDPOINT = "https://identity.delegates-fr.example/connect/token";
+
+        /// <summary>
+        /// Empty: the addresses above. Else the server that answers both the API ("/api") and the
+        /// identity token endpoint ("/connect/token"), e.g. "http://127.0.0.1:5000".
+        /// </summary>
+        public static string ServerBase { get; set; } = "";
+
+        /// <summary>
+        /// The blob storage account that AzureStorageRepository uses.
+        /// </summary>
+        public static string StorageConnectionString { get; set; } = "[KEY]";
         #endregion
 
         public int MinVersionToRun { get; set; }

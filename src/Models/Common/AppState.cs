@@ -69,6 +69,7 @@ namespace Victoria.DelegateApp.Portable.Models.Common
 
         public string GetApiBase()
         {
+            if (!string.IsNullOrEmpty(AppConfig.ServerBase)) return AppConfig.ServerBase + "/api";
             string userContext = UserInfo.Current?.Context;
             if(string.IsNullOrEmpty(userContext))
             {
