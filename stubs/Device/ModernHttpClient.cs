@@ -1,0 +1,30 @@
+// Stand-in for ModernHttpClient's NativeMessageHandler: the platform's own HTTP handler (real HTTP).
+using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace ModernHttpClient
+{
+    public class NativeMessageHandler : HttpClientHandler
+    {
+        static int _requestsUnderWay;
+
+        /// <summary>
+        /// How many requests are waiting for their answer: the phone waits for none before it shows the screen.
+        /// </summary>
+        public static int RequestsUnderWay => _requestsUnderWay;
+
+        protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+        {
+            Interlocked.Increment(ref _requestsUnderWay);
+            try
+            {
+                return await base.SendAsync(request, cancellationToken);
+            }
+            finally
+            {
+                Interlocked.Decrement(ref _requestsUnderWay);
+            }
+        }
+    }
+}
