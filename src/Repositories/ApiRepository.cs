@@ -6,8 +6,6 @@ using Victoria.DelegateApp.Portable.Interfaces;
 using Victoria.DelegateApp.Portable.Models.Common;
 using Victoria.DelegateApp.Portable.Infrastructure.Messages;
 using System.Net.Http;
-using Victoria.DelegateApp.Portable.Infrastructure.Exceptions;
-using Akavache;
 using Prism.Navigation;
 using Acr.UserDialogs;
 using System.Threading.Tasks;

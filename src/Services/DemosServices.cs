@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Victoria.DelegateApp.Portable.Infrastructure.Enums;
 using Victoria.DelegateApp.Portable.Infrastructure.Messages;
-using Victoria.DelegateApp.Portable.Infrastructure.Routes;
 using Victoria.DelegateApp.Portable.Interfaces;
 using Victoria.DelegateApp.Portable.Models.Dto;
 using Xamarin.Forms;

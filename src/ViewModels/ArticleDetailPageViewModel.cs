@@ -1,9 +1,6 @@
 using Prism.Navigation;
-using Victoria.DelegateApp.Infrastructure;
 using Victoria.DelegateApp.Portable.Infrastructure.Enums;
 using Victoria.DelegateApp.Portable.Interfaces;
-using Victoria.DelegateApp.Portable.Models.Dtos;
-using Victoria.DelegateApp.Portable.Views.Event;
 using Xamarin.Forms;
 
 namespace Victoria.DelegateApp.Portable.ViewModels

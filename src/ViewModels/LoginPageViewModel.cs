@@ -5,6 +5,7 @@ using Prism.Services;
 using System;
 using System.Globalization;
 using System.Threading.Tasks;
+using Victoria.DelegateApp.Portable.Infrastructure.Enums;
 using Victoria.DelegateApp.Portable.Infrastructure.Messages;
 using Victoria.DelegateApp.Portable.Infrastructure.Resources;
 using Victoria.DelegateApp.Portable.Interfaces;

@@ -1,5 +1,6 @@
 using Prism.Commands;
 using Prism.Navigation;
+using Victoria.DelegateApp.Portable.Infrastructure.Enums;
 using Victoria.DelegateApp.Portable.Infrastructure.Messages;
 using Victoria.DelegateApp.Portable.Interfaces;
 using Victoria.DelegateApp.Portable.Models;

@@ -8,11 +8,10 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Victoria.DelegateApp.Portable.Infrastructure.Enums;
-using Victoria.DelegateApp.Portable.Infrastructure.Helpers;
 using Victoria.DelegateApp.Portable.Infrastructure.Messages;
 using Victoria.DelegateApp.Portable.Interfaces;
 using Victoria.DelegateApp.Portable.Models;
-using Victoria.DelegateApp.Portable.Resources;
+using Victoria.DelegateApp.Portable.Infrastructure.Resources;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 

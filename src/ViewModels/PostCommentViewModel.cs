@@ -2,7 +2,7 @@ using Prism.Mvvm;
 using System;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
-using Victoria.DelegateApp.Portable.Resources;
+using Victoria.DelegateApp.Portable.Infrastructure.Resources;
 using Xamarin.Forms;
 
 namespace Victoria.DelegateApp.Portable.ViewModels

@@ -19,8 +19,6 @@ using Plugin.Media.Abstractions;
 using Prism.Navigation;
 
 using Victoria.DelegateApp.Portable.Interfaces;
-using Victoria.DelegateApp.Helpers;
-using Victoria.DelegateApp.Properties;
 
 using Xamarin.Forms;
 using System.ComponentModel.DataAnnotations;

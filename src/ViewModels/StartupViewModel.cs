@@ -2,8 +2,6 @@ using Prism.Navigation;
 using System;
 using System.Threading.Tasks;
 using Victoria.DelegateApp.Portable.Interfaces;
-using Victoria.DelegateApp.Portable.Models.Contracts;
-using Victoria.DelegateApp.Portable.Resources.Themes;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 

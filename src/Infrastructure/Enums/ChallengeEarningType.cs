@@ -1,0 +1,7 @@
+namespace Victoria.DelegateApp.Portable.Infrastructure.Enums
+{
+    public enum ChallengeEarningType
+    {
+        Cash = 1
+    }
+}

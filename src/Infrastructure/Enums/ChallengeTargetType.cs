@@ -1,0 +1,7 @@
+namespace Victoria.DelegateApp.Portable.Infrastructure.Enums
+{
+    public enum ChallengeTargetType
+    {
+        Turnover = 1
+    }
+}
