@@ -9,7 +9,6 @@ using Xamarin.Forms;
 using System.Windows.Input;
 
 using Victoria.DelegateApp.Portable.Interfaces;
-using Victoria.DelegateApp.Portable.Infrastructure.Helpers;
 
 using Prism.Navigation;
 using Victoria.DelegateApp.Portable.ViewModels.Common;
@@ -17,6 +16,7 @@ using Syncfusion.ListView.XForms;
 using Victoria.DelegateApp.Portable.Infrastructure.Enums;
 using Victoria.DelegateApp.Portable.Models.Dto;
 using Victoria.DelegateApp.Portable.Infrastructure.Messages;
+using ItemTappedEventArgs = Syncfusion.ListView.XForms.ItemTappedEventArgs;
 
 namespace Victoria.DelegateApp.Portable.ViewModels
 {

@@ -5,6 +5,7 @@ namespace Victoria.DelegateApp.Portable.Models.Common
     public class UserContext
     {
         public string UserId { get; set; }
+        public string Id => UserId;
         public string FullName { get; set; }
         public string FirstName { get; set; }
 

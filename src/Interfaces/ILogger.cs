@@ -1,0 +1,7 @@
+namespace Victoria.DelegateApp.Portable.Interfaces
+{
+    public interface ILogger
+    {
+        void WriteLine(string message);
+    }
+}
