@@ -1,4 +1,5 @@
 using System;
+using Xamarin.Forms;
 
 namespace Victoria.DelegateApp.Portable.Models
 {
@@ -9,6 +10,7 @@ namespace Victoria.DelegateApp.Portable.Models
     {
         public string Name { get; set; }
         public Type ResourceType { get; set; }
+        public Color Color { get; set; }
         public bool IsSelected { get; set; }
     }
 }

@@ -2,7 +2,6 @@ using Syncfusion.ListView.XForms;
 using Syncfusion.SfPullToRefresh.XForms;
 using System;
 using Victoria.DelegateApp.Portable.ViewModels;
-using Victoria.DelegateApp.Portable.ViewModels.Base;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,10 +1,12 @@
 using System;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 using Syncfusion.SfPullToRefresh.XForms;
 using Victoria.DelegateApp.Portable.ViewModels;
 
 namespace Victoria.DelegateApp.Portable.Views
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DashboardChallengesPage : ContentView
     {
         public DashboardChallengesPage()

@@ -1,7 +1,9 @@
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
 namespace Victoria.DelegateApp.Portable.Views
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DashboardVicsPage : ContentView
     {
         /// <summary>

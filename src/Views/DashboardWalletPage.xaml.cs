@@ -1,11 +1,13 @@
 using System;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 using Syncfusion.SfPullToRefresh.XForms;
 using Victoria.DelegateApp.Portable.ViewModels;
 
 namespace Victoria.DelegateApp.Portable.Views
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DashboardWalletPage : ContentView
     {
         public DashboardWalletPage()

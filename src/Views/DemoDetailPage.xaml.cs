@@ -6,7 +6,6 @@ using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Xamarin.Forms.Xaml;
 using Page = Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page;
-using Toolbar = Xamarin.Forms.PlatformConfiguration.AndroidSpecific.Toolbar;
 
 namespace Victoria.DelegateApp.Portable.Views
 {
