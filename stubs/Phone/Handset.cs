@@ -233,7 +233,7 @@ namespace Phone
                 if (!string.IsNullOrWhiteSpace(text)) sb.AppendLine(text);
             }
             if (page != null && page.ToolbarItems.Count > 0)
-                sb.AppendLine("toolbar: " + string.Join(" ", page.ToolbarItems.Select(t => $"[{t.Text ?? FileName(t.IconImageSource)}]")));
+                sb.AppendLine("toolbar: " + string.Join(" ", page.ToolbarItems.Select(t => $"[{t.Text ?? FileName(t.IconImageSource)}]" + (t.IsEnabled ? "" : " (disabled)"))));
             if (_alert != null)
                 sb.AppendLine($"alert: {_alert.Title} | {_alert.Message} | " + string.Join(" ", new[] { _alert.Accept, _alert.Cancel }.Where(b => b != null).Select(b => $"[{b}]")));
             if (_sheet != null)
@@ -257,8 +257,9 @@ namespace Phone
                 case Editor ed: return $"{ed.Placeholder ?? ed.AutomationId}: {ed.Text}";
                 case Switch sw: return sw.IsToggled ? "(on)" : "(off)";
                 case CheckBox cb: return cb.IsChecked ? "[x]" : "[ ]";
-                case Picker p: return $"{p.Title}: {p.SelectedItem}";
+                case Picker p: return $"{p.Title}: {(p.SelectedIndex >= 0 && p.SelectedIndex < p.Items.Count ? p.Items[p.SelectedIndex] : null)}";
                 case ActivityIndicator a: return a.IsRunning ? "(busy)" : null;
+                case Image i when i.Source is StreamImageSource: return "(image from the device)";
                 case Image i when i.Source is UriImageSource || (FileName(i.Source)?.Contains('/') ?? false): return $"(image {FileName(i.Source)})";
                 default: return null;
             }
@@ -283,6 +284,7 @@ namespace Phone
             var element = Find(text);
             if (element == null && tool != null)
             {
+                if (!tool.IsEnabled) return "disabled: " + text;
                 ((IMenuItemController)tool).Activate();
                 return null;
             }
@@ -334,6 +336,14 @@ namespace Phone
                         if (toggle is CheckBox cb) cb.IsChecked = !cb.IsChecked;
                         return null;
                     }
+                    // A label in one cell of a grid row whose other cell holds the switch.
+                    if (e == element && view.Parent is Layout<View> cell && cell.Parent is Grid grid
+                        && grid.Children.Where(c => c != cell && Grid.GetRow(c) == Grid.GetRow(cell))
+                               .SelectMany(c => c is Layout<View> l ? l.Children : new List<View> { c }).FirstOrDefault(c => c is Switch) is Switch rowSwitch)
+                    {
+                        rowSwitch.IsToggled = !rowSwitch.IsToggled;
+                        return null;
+                    }
                 }
                 if (e.Parent is Element holder && holder.Parent is SfListView list && e is View item)
                 {
@@ -371,6 +381,19 @@ namespace Phone
                 string.Equals(i.AutomationId, field, StringComparison.OrdinalIgnoreCase)
                 || string.Equals(i.Placeholder, field, StringComparison.OrdinalIgnoreCase)
                 || (page is Page p && p.FindByName(field) == i));
+            // A placeholder or picker title of several words: the longest one the line starts with.
+            var line = (field + " " + text).Trim() + " ";
+            var named = Visible().Select(e => (e, name: e is InputView i ? i.Placeholder : (e as Picker)?.Title))
+                .Where(x => input == null && !string.IsNullOrEmpty(x.name) && line.StartsWith(x.name + " ", StringComparison.OrdinalIgnoreCase))
+                .OrderByDescending(x => x.name.Length).FirstOrDefault();
+            if (named.e is Picker picker)
+            {
+                var index = picker.Items.IndexOf(picker.Items.FirstOrDefault(t => Matches(t, line.Substring(named.name.Length + 1).Trim(), true)));
+                if (index < 0) return "no choice " + line.Substring(named.name.Length + 1);
+                picker.SelectedIndex = index;
+                return null;
+            }
+            if (named.e != null) (input, text) = ((InputView)named.e, line.Substring(named.name.Length + 1).Trim());
             if (input == null) return "no field " + field;
             input.Text = text;
             if (input is SearchBar search) ((ISearchBarController)search).OnSearchButtonPressed();
