@@ -19,7 +19,10 @@ namespace ModernHttpClient
             Interlocked.Increment(ref _requestsUnderWay);
             try
             {
-                return await base.SendAsync(request, cancellationToken);
+                var response = await base.SendAsync(request, cancellationToken);
+                // The answer has come when its body has, not only its headers.
+                if (response.Content != null) await response.Content.LoadIntoBufferAsync();
+                return response;
             }
             finally
             {
