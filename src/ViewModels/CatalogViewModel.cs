@@ -122,7 +122,7 @@ namespace Victoria.DelegateApp.Portable.ViewModels
             get { return selectedCategory; }
             set
             {
-                if (IsConnected)
+                if (IsConnected || selectedCategory == null)
                 {
 
                     SetProperty(ref selectedCategory, value);
@@ -204,7 +204,7 @@ namespace Victoria.DelegateApp.Portable.ViewModels
 
         private async Task LoadArticlesAsync()
         {
-            if (IsBusy || !IsConnected)
+            if (IsBusy)
             {
                 return;
             }

@@ -79,8 +79,9 @@ namespace Victoria.DelegateApp.Portable.ViewModels
             if (_appState.UserInfo.IsLoaded)
             {
                 // Not awaited, so opening the main screen is not delayed by the profile refresh.
-                // Its exceptions go unobserved.
-                Task.Run(async () => await _userServices.LoadProfileAsync(_appState.UserInfo.UserId));
+                // Its exceptions go unobserved. Offline, the cached profile stays: a failed load would log out.
+                if (_appState.IsConnected)
+                    Task.Run(async () => await _userServices.LoadProfileAsync(_appState.UserInfo.UserId));
 
                 await _navigationService.NavigateAsync($"MasterPage/NavigationPage/{App.TargetPage}");
             }

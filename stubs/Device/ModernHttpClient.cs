@@ -16,6 +16,11 @@ namespace ModernHttpClient
 
         protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
         {
+            if (!DeviceStandIn.PhoneScreen.IsOnline)
+            {
+                // The phone's network is off (the phone's `offline`): nothing leaves the device.
+                throw new HttpRequestException("The network is off.");
+            }
             Interlocked.Increment(ref _requestsUnderWay);
             try
             {

@@ -1,5 +1,6 @@
 // Stand-in for Syncfusion's list view (Syncfusion.ListView.XForms.SfListView), written from the app's XAML and calls.
 using System;
+using System.ComponentModel;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -378,6 +379,25 @@ namespace Syncfusion.ListView.XForms
         }
 
         void OnLoadMoreCanExecuteChanged(object sender, EventArgs e) => OnMainThread(UpdateLoadMoreButton);
+
+        INotifyPropertyChanged observedContext;
+
+        /// <summary>The list asks LoadMoreCommand.CanExecute again whenever its binding context announces a change (e.g. CanLoadMore, IsConnected).</summary>
+        protected override void OnBindingContextChanged()
+        {
+            base.OnBindingContextChanged();
+            if (observedContext != null)
+            {
+                observedContext.PropertyChanged -= OnContextPropertyChanged;
+            }
+            observedContext = BindingContext as INotifyPropertyChanged;
+            if (observedContext != null)
+            {
+                observedContext.PropertyChanged += OnContextPropertyChanged;
+            }
+        }
+
+        void OnContextPropertyChanged(object sender, PropertyChangedEventArgs e) => OnMainThread(UpdateLoadMoreButton);
 
         void OnSourceCollectionChanged(object sender, NotifyCollectionChangedEventArgs e) => RequestRegenerate();
 
