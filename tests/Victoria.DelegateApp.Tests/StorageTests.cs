@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 using Victoria.DelegateApp.Portable.Infrastructure.Enums;
 using Victoria.DelegateApp.Portable.Interfaces;
 using Victoria.DelegateApp.Portable.Models.Common;
@@ -14,7 +15,7 @@ namespace Victoria.DelegateApp.Tests
     public class StorageTests
     {
         [Fact]
-        public void AFileIsUploadedReadBackAndDeletedInAzurite()
+        public async Task AFileIsUploadedReadBackAndDeletedInAzurite()
         {
             using var azurite = Azurite.Start();
             AppConfig.StorageConnectionString = "UseDevelopmentStorage=true";
@@ -23,11 +24,11 @@ namespace Victoria.DelegateApp.Tests
             var name = $"test-{Guid.NewGuid():N}.jpg";
             var data = Enumerable.Range(0, 70000).Select(i => (byte)(i * 7)).ToArray();
 
-            Assert.Equal(name, storage.UploadFileAsync(StorageContainerType.Images, name, data).Result);
-            Assert.Equal(data, storage.GetFileAsync(StorageContainerType.Images, name).Result);
-            Assert.True(storage.DeleteFileAsync(StorageContainerType.Images, name).Result);
-            Assert.False(storage.DeleteFileAsync(StorageContainerType.Images, name).Result);
-            Assert.Null(storage.GetFileAsync(StorageContainerType.Images, name).Result);
+            Assert.Equal(name, await storage.UploadFileAsync(StorageContainerType.Images, name, data));
+            Assert.Equal(data, await storage.GetFileAsync(StorageContainerType.Images, name));
+            Assert.True(await storage.DeleteFileAsync(StorageContainerType.Images, name));
+            Assert.False(await storage.DeleteFileAsync(StorageContainerType.Images, name));
+            Assert.Null(await storage.GetFileAsync(StorageContainerType.Images, name));
         }
 
         /// <summary>
