@@ -67,9 +67,9 @@ namespace Victoria.DelegateApp.Portable.ViewModels
             if (location == null)
             {
                 await _dialogService.DisplayAlertAsync(Loc["Message_Alert"], Loc[isPrevious ? "Message_NoPreviousDemo" : "Message_NoNextDemo"], Loc["Global_Ok"]);
-                return;
             }
 
+            // Without a location from the server this is the empty one (Id 0): its button hides.
             if (isPrevious)
             {
                 Demo.PreviousLocationDto = new DemoLocationViewModel(location);

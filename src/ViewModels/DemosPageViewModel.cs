@@ -168,6 +168,7 @@ namespace Victoria.DelegateApp.Portable.ViewModels
         {
             if (IsBusy) return;
             IsBusy = true;
+            Items.PageIndex = 0;
             var canLoadmore = await _demosServices.GetDemosAsync(null, SearchText, 0, FetchAction.Refresh);
             CanLoadMore = canLoadmore;
             IsBusy = false;

@@ -7,6 +7,7 @@ using ListView = Syncfusion.ListView.XForms.SfListView;
 using NavigationPage = Xamarin.Forms.NavigationPage;
 using VisualElement = Xamarin.Forms.VisualElement;
 using Syncfusion.SfCalendar.XForms;
+using Victoria.DelegateApp.Portable.ViewModels;
 using Victoria.DelegateApp.Portable.Views;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -235,7 +236,14 @@ namespace Victoria.DelegateApp.Portable.Views
             Grid.SetRow(kitsListing, 2);
             rootGrid.Children.Add(kitsListing);
 
-            Content = rootGrid;
+            // Pull to refresh reloads the kits
+            var pullToRefresh = new SfPullToRefresh { PullableContent = rootGrid };
+            pullToRefresh.Refreshing += (sender, e) =>
+            {
+                (BindingContext as AffectationDetailPageViewModel).RefreshCommand.Execute(null);
+                pullToRefresh.IsRefreshing = false;
+            };
+            Content = pullToRefresh;
         }
 
         private object LoadKitTemplate()
