@@ -19,6 +19,7 @@ namespace Phone
     {
         readonly BlockingCollection<Action> _queue = new BlockingCollection<Action>();
         int _thread = -1;
+        int _timersArmed;
         DateTime _lastActivity = DateTime.UtcNow;
 
         public bool IsMainThread => Thread.CurrentThread.ManagedThreadId == _thread;
@@ -35,6 +36,11 @@ namespace Phone
                 done.Wait();
             }
         }
+
+        /// <summary>
+        /// A timer counts as work to wait for until it first fires (a repeating one, not after that).
+        /// </summary>
+        public void TimerArmed(bool armed) => Interlocked.Add(ref _timersArmed, armed ? 1 : -1);
 
         public void Enqueue(Action action)
         {
@@ -64,7 +70,7 @@ namespace Phone
                         try { work(); }
                         catch (Exception e) { Console.Error.WriteLine("Unhandled: " + e); }
                     }
-                    else if (ModernHttpClient.NativeMessageHandler.RequestsUnderWay == 0 && BusyWorkers() <= busyBefore
+                    else if (ModernHttpClient.NativeMessageHandler.RequestsUnderWay == 0 && BusyWorkers() <= busyBefore && _timersArmed == 0
                              && DateTime.UtcNow - _lastActivity > TimeSpan.FromMilliseconds(100))
                     {
                         return;
@@ -143,8 +149,15 @@ namespace Phone
         public void StartTimer(TimeSpan interval, Func<bool> callback)
         {
             Timer timer = null;
+            var first = true;
+            _main.TimerArmed(true);
             timer = new Timer(_ => _main.Enqueue(() =>
             {
+                if (first)
+                {
+                    first = false;
+                    _main.TimerArmed(false);
+                }
                 if (!callback()) timer.Dispose();
             }), null, interval, interval);
         }
