@@ -109,6 +109,7 @@ namespace Victoria.DelegateApp.Portable.Repositories
             {
                 _logger.WriteLine("Refreshing token error" + response.ErrorDescription);
                 await _cacheManager.RemoveObjectAsync("UserInfo");
+                _appState.UserInfo.IsLoaded = false;
                 await _navigationService.NavigateAsync("LoginPage");
                 return "";
             }
