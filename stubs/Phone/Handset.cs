@@ -85,7 +85,11 @@ namespace Phone
                 case "tap": return Tap(arg);
                 case "answer": return Answer(arg) ? null : "no such answer: " + arg;
                 case "type":
-                    var field = arg.Split(' ', 2);
+                    // A placeholder may hold spaces ("Mot de passe"): the longest one the line starts with names the field.
+                    var named = Visible().OfType<InputView>().Select(i => i.Placeholder)
+                        .Where(p => !string.IsNullOrEmpty(p) && arg.StartsWith(p + " ", StringComparison.OrdinalIgnoreCase))
+                        .OrderByDescending(p => p.Length).FirstOrDefault();
+                    var field = named != null ? new[] { named, arg.Substring(named.Length + 1) } : arg.Split(' ', 2);
                     return Type(field[0], field.Length > 1 ? field[1] : "");
                 case "refresh":
                     var pull = Visible().OfType<SfPullToRefresh>().FirstOrDefault();
