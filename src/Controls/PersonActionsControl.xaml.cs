@@ -37,11 +37,11 @@ namespace Victoria.DelegateApp.Portable.Controls
         {
             InitializeComponent();
 
-            BindingContext = this;
-
             EmailCommand = new Command<string>(async (email) => await OnEmailCommand(email), (email) => !string.IsNullOrWhiteSpace(email));
             MapCommand = new Command<IPersonBaseInfoViewModel>(async (obj) => await OnMapCommand(obj));
             CallCommand = new Command<string>(async (number) => await OnCallCommand(number), (number) => !string.IsNullOrWhiteSpace(number));
+
+            BindingContext = this;
         }
 
         public async Task OnCallCommand(string number)
