@@ -225,6 +225,8 @@ namespace Victoria.DelegateApp.Portable.ViewModels
                 type = 1;
             }
 
+            Items.PageIndex = 0;
+
             CanLoadMore = await _catalogServices.GetArticlesAsync(catId, type, SearchText, pageIndex: 0, fetchAction: FetchAction.Refresh);
             IsBusy = false;
         }

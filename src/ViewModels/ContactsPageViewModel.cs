@@ -141,6 +141,8 @@ namespace Victoria.DelegateApp.Portable.ViewModels
 
             IsBusy = true;
 
+            Items.PageIndex = 0;
+
             // Load contacts from the service
             var canLoadMore = await _contactServices.GetContactsAsync(null, SearchText, 0, FetchAction.Refresh);
             CanLoadMore = canLoadMore;
