@@ -39,6 +39,8 @@ namespace Phone
             }
             Device.PlatformServices = new PlatformServices(Main, storageFolder);
             Device.Info = new PhoneDeviceInfo();
+            Device.SetIdiom(TargetIdiom.Phone);
+            Places.Load();
             DependencyService.Register<ISystemResourcesProvider, SystemResources>();
             DependencyService.RegisterSingleton<IEventTracker>(new EventLog(Path.Combine(storageFolder, "events.log")));
             PhoneScreen.AppAssembly = typeof(App).Assembly;
