@@ -162,6 +162,7 @@ namespace Victoria.DelegateApp.Portable.Services
         public async Task<bool> ConnectAs(string userId)
         {
             var oldUserId = _appState.UserInfo.UserId;
+            var oldCurrent = _appState.UserInfo.Current;
             try
             {
                 _appState.UserInfo.UserId = userId;
@@ -197,7 +198,8 @@ namespace Victoria.DelegateApp.Portable.Services
                     
                     return true;
                 }
-                _appState.UserInfo.SetCurrentUserContext(oldUserId);
+                _appState.UserInfo.UserId = oldUserId;
+                _appState.UserInfo.Current = oldCurrent;
                 return false;
             }
             catch (Exception e)
@@ -207,7 +209,8 @@ namespace Victoria.DelegateApp.Portable.Services
                     { "Process", "ConnectAs" },
                     { "UserId", _appState.UserInfo.UserId }
                 });
-                _appState.UserInfo.SetCurrentUserContext(oldUserId);
+                _appState.UserInfo.UserId = oldUserId;
+                _appState.UserInfo.Current = oldCurrent;
                 _apiRepository.RebuildApiWithBase();
                 return false;
             }

@@ -19,6 +19,7 @@ namespace Victoria.DelegateApp.Portable.ViewModels
     {
 		private readonly IAppState _appState;
 		private readonly IUserServices _userServices;
+		private readonly ICacheManager _cacheManager;
 		private Theme currentTheme;
 		private List<SlideMenuItem> menuItems;
 		private SlideMenuItem selectedMenuItem;
@@ -88,11 +89,12 @@ namespace Victoria.DelegateApp.Portable.ViewModels
 			set { SetProperty(ref delegateId, value); }
 		}
 
-		public MasterPageViewModel(INavigationService navigationService, IUserServices userServices, ILocalisationManager locManager, IAppState appState)
+		public MasterPageViewModel(INavigationService navigationService, IUserServices userServices, ILocalisationManager locManager, IAppState appState, ICacheManager cacheManager)
             : base(navigationService, locManager)
         {
 			_appState = appState;
 			_userServices = userServices;
+			_cacheManager = cacheManager;
             OnNavigateCommand = new Command<SlideMenuItem>(async item => await this.NavigationAsync(item));
 			OnChangeThemeCommand = new DelegateCommand<string>(OnThemeChange);
 			OnLogoutCommand = new DelegateCommand(async () => { await OnLogoutAsync(); });
@@ -143,7 +145,7 @@ namespace Victoria.DelegateApp.Portable.ViewModels
 
 		private void BuildMenu()
 		{
-			MenuItems = new List<SlideMenuItem>();
+			menuItems = new List<SlideMenuItem>();
 
 			MenuItems.Add(new SlideMenuItem()
 			{
@@ -230,9 +232,10 @@ namespace Victoria.DelegateApp.Portable.ViewModels
 					Path = "NavigationPage/SupportPage"
 				}); 
 			}
+			RaisePropertyChanged(nameof(MenuItems));
 		}
 
-		private void OnThemeChange(string themeName)
+		private async void OnThemeChange(string themeName)
 		{
 			var theme = Themes.FirstOrDefault(f => f.Name == themeName);
 			if (theme == null) theme = ThemeBlue;
@@ -244,6 +247,7 @@ namespace Victoria.DelegateApp.Portable.ViewModels
 			App.CurrentTheme = theme;
 
 			_appState.UserSettings.LastTheme = theme.Name;
+			await _cacheManager.InsertObjectAsync(nameof(UserSettings), _appState.UserSettings);
 		}
 		
 		private async System.Threading.Tasks.Task OnLogoutAsync()

@@ -48,15 +48,8 @@ namespace Xamarin.Essentials
         private static Version AppVersion =>
             (PhoneScreen.AppAssembly ?? Assembly.GetEntryAssembly())?.GetName().Version ?? new Version(1, 0, 0);
 
-        /// <summary>"major.minor.build" of the app's assembly version.</summary>
-        public static string VersionString
-        {
-            get
-            {
-                var v = AppVersion;
-                return $"{v.Major}.{v.Minor}.{Math.Max(v.Build, 0)}";
-            }
-        }
+        /// <summary>"major.minor" of the app's assembly version, as a phone shows an app's version; the build is BuildString.</summary>
+        public static string VersionString => $"{AppVersion.Major}.{AppVersion.Minor}";
 
         public static string BuildString => PhoneScreen.Build ?? Math.Max(AppVersion.Build, 0).ToString(CultureInfo.InvariantCulture);
     }
