@@ -21,7 +21,7 @@ namespace Victoria.DelegateApp.Portable.Models.Common
         public const string REFRESH_ENDPOINT = "https://identity.delegates-fr.example/connect/token";
 
         /// <summary>
-        /// Empty: the addresses above. Else the server that answers both the API ("/api") and the
+        /// Empty: the addresses above. Else the server that answers both the API ("/fr/api", "/be/api", ...) and the
         /// identity token endpoint ("/connect/token"), e.g. "http://127.0.0.1:5000".
         /// </summary>
         public static string ServerBase { get; set; } = "";

@@ -69,8 +69,8 @@ namespace Victoria.DelegateApp.Portable.Models.Common
 
         public string GetApiBase()
         {
-            if (!string.IsNullOrEmpty(AppConfig.ServerBase)) return AppConfig.ServerBase + "/api";
             string userContext = UserInfo.Current?.Context;
+            if (!string.IsNullOrEmpty(AppConfig.ServerBase)) return $"{AppConfig.ServerBase}/{(string.IsNullOrEmpty(userContext) ? "fr" : userContext.ToLower())}/api";
             if(string.IsNullOrEmpty(userContext))
             {
                 return AppConfig.FR_API_BASE;
