@@ -132,6 +132,7 @@ namespace Victoria.DelegateApp.Portable.ViewModels
         {
             base.OnConnectivityChangedMessage(obj, mess);
             RaisePropertyChanged(nameof(CanLoadMore));
+            (AddCommand as Command)?.ChangeCanExecute();
         }
 
         private async Task LoadContactsAsync()

@@ -159,6 +159,7 @@ namespace Victoria.DelegateApp.Portable.ViewModels
         {
             base.OnConnectivityChangedMessage(obj, mess);
             RaisePropertyChanged(nameof(CanLoadMore));
+            (AddCommand as Command<object>)?.ChangeCanExecute();
         }
         #endregion
 

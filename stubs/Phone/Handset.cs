@@ -239,7 +239,7 @@ namespace Phone
                 if (!string.IsNullOrWhiteSpace(text)) sb.AppendLine(text);
             }
             if (page != null && page.ToolbarItems.Count > 0)
-                sb.AppendLine("toolbar: " + string.Join(" ", page.ToolbarItems.Select(t => $"[{t.Text ?? FileName(t.IconImageSource)}]")));
+                sb.AppendLine("toolbar: " + string.Join(" ", page.ToolbarItems.Select(t => $"[{t.Text ?? FileName(t.IconImageSource)}]" + (t.IsEnabled ? "" : " (disabled)"))));
             if (_alert != null)
                 sb.AppendLine($"alert: {_alert.Title} | {_alert.Message} | " + string.Join(" ", new[] { _alert.Accept, _alert.Cancel }.Where(b => b != null).Select(b => $"[{b}]")));
             if (_sheet != null)
@@ -289,6 +289,7 @@ namespace Phone
             var element = Find(text);
             if (element == null && tool != null)
             {
+                if (!tool.IsEnabled) return "disabled: " + text;
                 ((IMenuItemController)tool).Activate();
                 return null;
             }
