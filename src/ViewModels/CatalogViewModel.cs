@@ -122,7 +122,7 @@ namespace Victoria.DelegateApp.Portable.ViewModels
             get { return selectedCategory; }
             set
             {
-                if (IsConnected)
+                if (IsConnected || selectedCategory == null)
                 {
 
                     SetProperty(ref selectedCategory, value);
@@ -204,7 +204,7 @@ namespace Victoria.DelegateApp.Portable.ViewModels
 
         private async Task LoadArticlesAsync()
         {
-            if (IsBusy || !IsConnected)
+            if (IsBusy)
             {
                 return;
             }
@@ -224,6 +224,8 @@ namespace Victoria.DelegateApp.Portable.ViewModels
                 catId = null;
                 type = 1;
             }
+
+            Items.PageIndex = 0;
 
             CanLoadMore = await _catalogServices.GetArticlesAsync(catId, type, SearchText, pageIndex: 0, fetchAction: FetchAction.Refresh);
             IsBusy = false;

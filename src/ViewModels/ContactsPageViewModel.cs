@@ -132,6 +132,7 @@ namespace Victoria.DelegateApp.Portable.ViewModels
         {
             base.OnConnectivityChangedMessage(obj, mess);
             RaisePropertyChanged(nameof(CanLoadMore));
+            (AddCommand as Command)?.ChangeCanExecute();
         }
 
         private async Task LoadContactsAsync()
@@ -140,6 +141,8 @@ namespace Victoria.DelegateApp.Portable.ViewModels
             if (IsBusy) return;
 
             IsBusy = true;
+
+            Items.PageIndex = 0;
 
             // Load contacts from the service
             var canLoadMore = await _contactServices.GetContactsAsync(null, SearchText, 0, FetchAction.Refresh);

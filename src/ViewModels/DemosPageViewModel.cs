@@ -159,6 +159,7 @@ namespace Victoria.DelegateApp.Portable.ViewModels
         {
             base.OnConnectivityChangedMessage(obj, mess);
             RaisePropertyChanged(nameof(CanLoadMore));
+            (AddCommand as Command<object>)?.ChangeCanExecute();
         }
         #endregion
 
@@ -168,6 +169,7 @@ namespace Victoria.DelegateApp.Portable.ViewModels
         {
             if (IsBusy) return;
             IsBusy = true;
+            Items.PageIndex = 0;
             var canLoadmore = await _demosServices.GetDemosAsync(null, SearchText, 0, FetchAction.Refresh);
             CanLoadMore = canLoadmore;
             IsBusy = false;
