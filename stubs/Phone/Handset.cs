@@ -387,19 +387,18 @@ namespace Phone
                 string.Equals(i.AutomationId, field, StringComparison.OrdinalIgnoreCase)
                 || string.Equals(i.Placeholder, field, StringComparison.OrdinalIgnoreCase)
                 || (page is Page p && p.FindByName(field) == i));
-            // A placeholder or picker title of several words: the longest one the line starts with.
-            var line = (field + " " + text).Trim() + " ";
-            var named = Visible().Select(e => (e, name: e is InputView i ? i.Placeholder : (e as Picker)?.Title))
-                .Where(x => input == null && !string.IsNullOrEmpty(x.name) && line.StartsWith(x.name + " ", StringComparison.OrdinalIgnoreCase))
-                .OrderByDescending(x => x.name.Length).FirstOrDefault();
-            if (named.e is Picker picker)
+            // A picker, by its title (of one word or more): the item showing the rest of the line is chosen.
+            var line = field + " " + text;
+            var picker = Visible().OfType<Picker>().Where(x => input == null && !string.IsNullOrEmpty(x.Title) && line.StartsWith(x.Title + " ", StringComparison.OrdinalIgnoreCase))
+                .OrderByDescending(x => x.Title.Length).FirstOrDefault();
+            if (picker != null)
             {
-                var index = picker.Items.IndexOf(picker.Items.FirstOrDefault(t => Matches(t, line.Substring(named.name.Length + 1).Trim(), true)));
-                if (index < 0) return "no choice " + line.Substring(named.name.Length + 1);
+                var choice = line.Substring(picker.Title.Length + 1).Trim();
+                var index = picker.Items.IndexOf(picker.Items.FirstOrDefault(t => Matches(t, choice, true)));
+                if (index < 0) return "no choice " + choice;
                 picker.SelectedIndex = index;
                 return null;
             }
-            if (named.e != null) (input, text) = ((InputView)named.e, line.Substring(named.name.Length + 1).Trim());
             if (input == null) return "no field " + field;
             input.Text = text;
             if (input is SearchBar search) ((ISearchBarController)search).OnSearchButtonPressed();
