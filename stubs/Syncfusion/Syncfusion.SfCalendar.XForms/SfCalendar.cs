@@ -87,13 +87,13 @@ namespace Syncfusion.SfCalendar.XForms
         bool showNavigationButtons;
         bool showInlineEvents;
         bool firstMonthAnnounced;
-        bool refreshPending;
-        readonly object gate = new object();
+        readonly Syncfusion.StandIn.MainThreadRefresh refresher;
         CultureInfo locale = CultureInfo.CurrentCulture;
         MonthViewSettings monthViewSettings;
 
         public SfCalendar()
         {
+            refresher = new Syncfusion.StandIn.MainThreadRefresh(Refresh);
             displayDate = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
             monthLabel = new Label();
             backwardButton = new Button { Text = "<", IsVisible = false };
@@ -242,39 +242,7 @@ namespace Syncfusion.SfCalendar.XForms
 
         void OnEventsChanged(object sender, NotifyCollectionChangedEventArgs e) => RequestRefresh();
 
-        void RequestRefresh()
-        {
-            bool invoke;
-            try
-            {
-                invoke = Device.IsInvokeRequired;
-            }
-            catch (InvalidOperationException)
-            {
-                invoke = false;
-            }
-            if (!invoke)
-            {
-                Refresh();
-                return;
-            }
-            lock (gate)
-            {
-                if (refreshPending)
-                {
-                    return;
-                }
-                refreshPending = true;
-            }
-            Device.BeginInvokeOnMainThread(() =>
-            {
-                lock (gate)
-                {
-                    refreshPending = false;
-                }
-                Refresh();
-            });
-        }
+        void RequestRefresh() => refresher.Request();
 
         void Refresh()
         {

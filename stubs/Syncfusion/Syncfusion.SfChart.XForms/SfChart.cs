@@ -219,11 +219,11 @@ namespace Syncfusion.SfChart.XForms
     {
         readonly StackLayout host;
         ChartTitle title;
-        bool refreshPending;
-        readonly object gate = new object();
+        readonly Syncfusion.StandIn.MainThreadRefresh refresher;
 
         public SfChart()
         {
+            refresher = new Syncfusion.StandIn.MainThreadRefresh(Show);
             host = new StackLayout { Spacing = 0 };
             Content = host;
             Series = new ChartSeriesCollection();
@@ -268,39 +268,7 @@ namespace Syncfusion.SfChart.XForms
 
         void OnTitleChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e) => Refresh();
 
-        internal void Refresh()
-        {
-            bool invoke;
-            try
-            {
-                invoke = Device.IsInvokeRequired;
-            }
-            catch (InvalidOperationException)
-            {
-                invoke = false;
-            }
-            if (!invoke)
-            {
-                Show();
-                return;
-            }
-            lock (gate)
-            {
-                if (refreshPending)
-                {
-                    return;
-                }
-                refreshPending = true;
-            }
-            Device.BeginInvokeOnMainThread(() =>
-            {
-                lock (gate)
-                {
-                    refreshPending = false;
-                }
-                Show();
-            });
-        }
+        internal void Refresh() => refresher.Request();
 
         void Show()
         {
