@@ -34,6 +34,11 @@ namespace Xamarin.Essentials
 
         public static event EventHandler<ConnectivityChangedEventArgs> ConnectivityChanged;
 
+        /// <summary>
+        /// The stopped app's handlers go with it.
+        /// </summary>
+        internal static void AppStopped() => ConnectivityChanged = null;
+
         internal static void SetNetworkAccess(NetworkAccess access)
         {
             if (access == NetworkAccess)

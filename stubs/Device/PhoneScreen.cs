@@ -95,6 +95,7 @@ namespace DeviceStandIn
         /// <summary>The app was stopped (e.g. a restart): its open sheet and loading overlay go with it.</summary>
         public static void AppStopped()
         {
+            Connectivity.AppStopped();
             PendingSheet = null;
             ClearLoading();
         }

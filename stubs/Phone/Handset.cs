@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using DeviceStandIn;
 using Prism;
@@ -47,8 +48,6 @@ namespace Phone
             PhoneScreen.AppDataDirectory = storageFolder;
             AppConfig.ServerBase = server;
             PhoneScreen.Shown += line => _log.Add(line);
-            MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (p, a) => _alert = a);
-            MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (p, a) => _sheet = a);
         }
 
         /// <summary>
@@ -56,6 +55,11 @@ namespace Phone
         /// </summary>
         public string Start()
         {
+            // A new start is a new process on a phone: the former app's subscriptions end with it.
+            var clear = typeof(MessagingCenter).GetMethod("ClearSubscribers", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static);
+            clear.Invoke(clear.IsStatic ? null : MessagingCenter.Instance, null);
+            MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (p, a) => _alert = a);
+            MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (p, a) => _sheet = a);
             PhoneScreen.AppStopped();
             _alert = null;
             _sheet = null;
