@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using Victoria.DelegateApp.Portable.Infrastructure.Enums;
 using Victoria.DelegateApp.Portable.Infrastructure.Interfaces;
 using Victoria.DelegateApp.Portable.Infrastructure.Messages;
 using Victoria.DelegateApp.Portable.Interfaces;
+using Victoria.DelegateApp.Portable.Models.Dto;
 using Xamarin.Forms;
 
 namespace Victoria.DelegateApp.Portable.Services
@@ -76,6 +78,78 @@ namespace Victoria.DelegateApp.Portable.Services
             }
 
             return data;
+        }
+
+        /// <summary>
+        /// One page of a list, in DemosServices' way: offline, NotConnectedAlertMessage, then the
+        /// list cached under persistentKey, and false. Online, the page from the server is sent; a
+        /// refresh replaces the cache with it and a load more adds it, unless cache is false
+        /// (searches, filtered lists). Returns whether the server has more.
+        /// </summary>
+        protected async Task<bool> GetPagedDataAsync<T>(string persistentKey, Func<IApi, Task<HasMoreCollectionResponse<T>>> fetch, bool cache, FetchAction action)
+        {
+            var cachedData = new HasMoreCollectionResponse<T>();
+            try
+            {
+                cachedData = await _cacheManager.GetObjectAsync<HasMoreCollectionResponse<T>>(persistentKey);
+                _logger.WriteLine(cachedData != null ? $"{persistentKey} from cache" : $"{persistentKey} not present from cache");
+            }
+            catch (Exception)
+            {
+                _logger.WriteLine($"{persistentKey} not present from cache");
+            }
+
+            if (!_appState.IsConnected)
+            {
+                _logger.WriteLine($"{persistentKey} not CONNECTED");
+
+                MessagingCenter.Send<object, NotConnectedAlertMessage>(this, string.Empty, new NotConnectedAlertMessage());
+
+                if (cachedData != null)
+                {
+                    MessagingCenter.Send<object, DataReceivedMessage<List<T>>>(this, string.Empty, new DataReceivedMessage<List<T>>(cachedData.Results, action));
+                }
+
+                return false;
+            }
+
+            _logger.WriteLine($"{persistentKey} from server");
+
+            var serverData = await _apiRepository.SafeCallAsync(fetch);
+            if (serverData == null)
+            {
+                return false;
+            }
+
+            if (!cache)
+            {
+                MessagingCenter.Send<object, DataReceivedMessage<List<T>>>(this, string.Empty, new DataReceivedMessage<List<T>>(serverData.Results, action));
+                return serverData.HasMore;
+            }
+
+            if (action == FetchAction.LoadMore)
+            {
+                if (cachedData?.Results != null)
+                {
+                    cachedData.Results.AddRange(serverData.Results);
+                }
+                else
+                {
+                    cachedData = serverData;
+                }
+            }
+
+            if (action == FetchAction.Refresh || cachedData == null)
+            {
+                cachedData = serverData;
+            }
+
+            MessagingCenter.Send<object, DataReceivedMessage<List<T>>>(this, string.Empty, new DataReceivedMessage<List<T>>(serverData.Results, action));
+
+            await _cacheManager.InsertObjectAsync(persistentKey, cachedData, DateTimeOffset.Now.AddMonths(6));
+            _logger.WriteLine($"{persistentKey} inserted into cache");
+
+            return serverData.HasMore;
         }
     }
 }
