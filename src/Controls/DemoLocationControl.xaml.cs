@@ -45,7 +45,8 @@ namespace Victoria.DelegateApp.Portable.Controls
         {
             InitializeComponent();
 
-            this.BindingContext = this;
+            // The content binds to this control; the control itself keeps the page's binding context.
+            Content.BindingContext = this;
         }
     }
 }

@@ -386,6 +386,7 @@ namespace Victoria.DelegateApp.Portable.Controls
 						this.ControlGauge.IsVisible = false;
 						break;
 					default:
+						this.ControlGauge.IsVisible = true;
 						break;
 				}
 				this.ControlAnimation.IsVisible = vm.Status == ChallengeStatus.Succeed;

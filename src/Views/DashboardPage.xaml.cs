@@ -60,7 +60,7 @@ namespace Victoria.DelegateApp.Portable.Views
                     AutomationId = "ChallengesTab",
                     BindingContext = vm,
                     Title = vm.Loc["Page_Challenges"],
-                    TitleFontFamily = "{StaticResource OpenSansFont}",
+                    TitleFontFamily = (OnPlatform<string>)Application.Current.Resources["OpenSansFont"],
                     SelectionColor = Color.Black,
                     TitleFontSize = 13,
                     Content = new DashboardChallengesPage{BindingContext = vm}
@@ -73,7 +73,7 @@ namespace Victoria.DelegateApp.Portable.Views
                         AutomationId = "WalletTab",
                         BindingContext = vm,
                         Title = vm.Loc["Page_Wallet"],
-                        TitleFontFamily = "{StaticResource OpenSansFont}",
+                        TitleFontFamily = (OnPlatform<string>)Application.Current.Resources["OpenSansFont"],
                         SelectionColor = Color.Black,
                         TitleFontSize = 13,
                         Content = new DashboardWalletPage{BindingContext = vm}
@@ -84,7 +84,7 @@ namespace Victoria.DelegateApp.Portable.Views
                         AutomationId = "StepsTab",
                         BindingContext = vm,
                         Title = vm.Loc["Page_Roadmap"],
-                        TitleFontFamily = "{StaticResource OpenSansFont}",
+                        TitleFontFamily = (OnPlatform<string>)Application.Current.Resources["OpenSansFont"],
                         SelectionColor = Color.Black,
                         TitleFontSize = 13,
                         Content = new DashboardStepsPage{BindingContext = vm}
@@ -97,7 +97,7 @@ namespace Victoria.DelegateApp.Portable.Views
                             AutomationId = "VicsTab",
                             BindingContext = vm,
                             Title = vm.Loc["Page_Vics"],
-                            TitleFontFamily = "{StaticResource OpenSansFont}",
+                            TitleFontFamily = (OnPlatform<string>)Application.Current.Resources["OpenSansFont"],
                             SelectionColor = Color.Black,
                             TitleFontSize = 13,
                             Content = new DashboardVicsPage{BindingContext = vm}
