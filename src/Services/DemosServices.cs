@@ -72,9 +72,9 @@ namespace Victoria.DelegateApp.Portable.Services
             var serverData = await _apiRepository.SafeCallAsync(api => api.GetDemos(_appState.UserInfo.Current.DelegateId, statusId, query, pageIndex, 50));
             if (serverData != null)
             {
-                // Search results are passed on but never written to the cache, so the cache holds
-                // only the unfiltered list.
-                if (!string.IsNullOrEmpty(query))
+                // Search and status-filtered results are passed on but never written to the cache,
+                // so the cache holds only the unfiltered list.
+                if (!string.IsNullOrEmpty(query) || statusId.HasValue)
                 {
                     MessagingCenter.Send<object, DataReceivedMessage<List<DemoDto>>>(this, string.Empty, new DataReceivedMessage<List<DemoDto>>(serverData.Results, action));
                     return serverData.HasMore;
@@ -122,12 +122,12 @@ namespace Victoria.DelegateApp.Portable.Services
         }
 
         /// <summary>
-        /// Same flow as GetDemosAsync, with its own cache key. The delegate type is sent to the
-        /// server only and is not part of the key.
+        /// Same flow as GetDemosAsync, with a cache key of its own for each status and delegate type
+        /// filter, so one filter's pages never mix into another's.
         /// </summary>
         public async Task<bool> GetAffectationsAsync(short? statusId, short delegateType, string query, int pageIndex, FetchAction action)
         {
-            var persistentKey = $"{_appState.UserInfo.UserId}_Affectations";
+            var persistentKey = $"{_appState.UserInfo.UserId}_Affectations_{statusId}_{delegateType}";
 
             var cachedData = new HasMoreCollectionResponse<DemoDto>();
             try

@@ -234,7 +234,8 @@ namespace Victoria.DelegateApp.Portable.Services
 
 			cachedData.Results = cachedData.Results.OrderByDescending(o => o.LastUpdateDate).ToList();
 
-			MessagingCenter.Send<object, PostUpdateMessage>(this, string.Empty, new PostUpdateMessage(postDto, FetchAction.DeleteItem));
+			// A post found by a search may not be in the cached feed: the message still names it.
+			MessagingCenter.Send<object, PostUpdateMessage>(this, string.Empty, new PostUpdateMessage(postDto ?? new PostDto { Id = postId }, FetchAction.DeleteItem));
 
 			var expiration = DateTimeOffset.Now;
 			expiration = expiration.AddMonths(6);
@@ -328,6 +329,12 @@ namespace Victoria.DelegateApp.Portable.Services
 
 			if (result != null)
 			{
+				// As after a create, the photos sent are no longer new.
+				foreach (var media in post.InternalMedias)
+				{
+					media.IsNew = false;
+				}
+
 				await UpdateCacheWithDto(result);
 			}
 

@@ -172,7 +172,13 @@ namespace Victoria.DelegateApp.Portable.Services
                 if (userProfile != null)
                 {
                     _eventTracker.SendEvent("Config_ConnectAs", "DelegateId", _appState.UserInfo.UserId);
-                    if (!userProfile.UserData.IsActive) { return false; }
+                    if (!userProfile.UserData.IsActive)
+                    {
+                        _appState.UserInfo.UserId = oldUserId;
+                        _appState.UserInfo.Current = oldCurrent;
+                        _apiRepository.RebuildApiWithBase();
+                        return false;
+                    }
 
                     UpdateAppConfig(userProfile.AppConfig);
 
@@ -200,6 +206,7 @@ namespace Victoria.DelegateApp.Portable.Services
                 }
                 _appState.UserInfo.UserId = oldUserId;
                 _appState.UserInfo.Current = oldCurrent;
+                _apiRepository.RebuildApiWithBase();
                 return false;
             }
             catch (Exception e)
@@ -267,7 +274,7 @@ namespace Victoria.DelegateApp.Portable.Services
         {
             if (_appState.UserInfo.IsLoaded)
             {
-                if (_appState.UserInfo.Tokens.ExpirationDate < DateTime.Now.AddMinutes(-10))
+                if (_appState.UserInfo.Tokens.ExpirationDate < DateTime.Now.AddMinutes(10))
                 {
                     _eventTracker.SendEvent("Config_RefreshTokenAsked", "DelegateId", _appState.UserInfo.UserId);
                     await _apiRepository.RefreshTokenAsync();

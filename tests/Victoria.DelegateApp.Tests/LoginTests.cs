@@ -118,14 +118,18 @@ namespace Victoria.DelegateApp.Tests
         }
 
         [Fact]
-        public void RefreshDecision_ATokenExpiredUnderTenMinutesIsKept_ARefusedRefreshGoesToLogin()
+        public void RefreshDecision_ATokenValidOverTenMinutesIsKept_ARecentlyExpiredOneIsRefreshed_ARefusedRefreshGoesToLogin()
         {
             using var session = new PhoneSession();
             session.LogIn("alice", rememberMe: true);
             var before = CachedUser(session).Tokens;
-            ExpireToken(session, TimeSpan.FromMinutes(5));
+            ExpireToken(session, TimeSpan.FromMinutes(-15));
             session.Do("restart");
             Assert.Equal(before.RefreshToken, CachedUser(session).Tokens.RefreshToken);
+
+            ExpireToken(session, TimeSpan.FromMinutes(5));
+            session.Do("restart");
+            Assert.NotEqual(before.RefreshToken, CachedUser(session).Tokens.RefreshToken);
 
             Backend.BackendHost.StoreOf(session.Backend).RefreshTokens.Clear();
             ExpireToken(session, TimeSpan.FromMinutes(11));

@@ -138,6 +138,10 @@ namespace Victoria.DelegateApp.Tests
             session.Do("type UserId 1001", "tap Bevestigen", "menu", "tap Support", "type UserId 999");
             Assert.Contains("Deze gebruikers-ID is ongeldig.", session.Do("tap Bevestigen"));
             Assert.Contains("Hallo Alice Martin!", session.Do("menu", "tap Start"));
+
+            // An inactive user is refused too, and the connection stays as it was.
+            Assert.Contains("Deze gebruikers-ID is ongeldig.", session.Do("menu", "tap Support", "type UserId 1011", "tap Bevestigen"));
+            Assert.Contains("Hallo Alice Martin!", session.Do("menu", "tap Start"));
         }
 
         [Fact]

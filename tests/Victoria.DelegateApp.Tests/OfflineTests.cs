@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Victoria.DelegateApp.Portable.Infrastructure.Enums;
 using Victoria.DelegateApp.Portable.Infrastructure.Messages;
@@ -51,6 +52,21 @@ namespace Victoria.DelegateApp.Tests
         }
 
         [Fact]
+        public void OfflineEachAffectationsFilterShowsItsOwnCachedList()
+        {
+            // Each demo still to be affected, and no other, can be refused.
+            static bool OnlyToBeAffected(string screen) => Regex.Matches(screen, "Weigeren").Count == Regex.Matches(screen, "Bekijken").Count;
+            using var session = new PhoneSession();
+            session.LogIn("romain");
+            Assert.False(OnlyToBeAffected(session.Do("menu", "tap Toewijzingen")));
+            Assert.True(OnlyToBeAffected(session.Do("tap Toe te wijzen")));
+
+            var screen = session.Do("offline", "tap Alle statussen");
+            Assert.Contains(Banner, screen);
+            Assert.False(OnlyToBeAffected(screen));
+        }
+
+        [Fact]
         public async Task OfflineEachListServiceAlertsThenSendsItsCachedListAndStopsPaging()
         {
             using var session = new PhoneSession();
@@ -79,7 +95,7 @@ namespace Victoria.DelegateApp.Tests
                 await cache.InsertObjectAsync($"{user}_Demos", new HasMoreCollectionResponse<DemoDto> { Results = { new DemoDto { Id = 3 } }, HasMore = true });
                 await cache.InsertObjectAsync($"{user}_Contacts", new HasMoreCollectionResponse<ContactDto> { Results = { new ContactDto { Id = 5 } }, HasMore = true });
                 await cache.InsertObjectAsync($"{user}_Articles_0_", new HasMoreCollectionResponse<ArticleDto> { Results = { new ArticleDto { Label = "Ring" } }, HasMore = true });
-                await cache.RemoveObjectAsync($"{user}_Affectations");
+                await cache.RemoveObjectAsync($"{user}_Affectations__30");
 
                 Assert.Equal(new[] { "alert", "Refresh:7,8" }, await Calls(() => container.Resolve<INewsServices>().GetPosts(0, null, null, FetchAction.Refresh)));
                 Assert.Equal(new[] { "alert", "LoadMore:3" }, await Calls(() => container.Resolve<IDemosServices>().GetDemosAsync(null, null, 1, FetchAction.LoadMore)));

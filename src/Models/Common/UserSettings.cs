@@ -30,7 +30,7 @@ namespace Victoria.DelegateApp.Portable.Models.Common
         public UserSettings()
         {
             LastTheme = "Purple";
-            string current = CultureInfo.CurrentUICulture.Name.Substring(0, 2).ToLower();
+            string current = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName;
             switch (current)
             {
                 case "nl":
