@@ -152,7 +152,8 @@ namespace Victoria.DelegateApp.Portable.ViewModels
                 if (demo != null)
                 {
                     Demo.UpdateWithDto(demo);
-                    RaisePropertyChanged("Demo");                    
+                    RaisePropertyChanged("Demo");
+                    RaisePropertyChanged("CanAffect");
                 }
             }
         }

@@ -95,8 +95,8 @@ namespace Victoria.DelegateApp.Portable.ViewModels
                 // Select first date of the month
                 SelectedDate = FirstVisibleDate;
 
-                // Define current period
-                CurrentPeriod = FirstVisibleDate.Year * 100 + FirstVisibleDate.Month;
+                // Define current period: the month shown, whatever days of other months the grid holds
+                CurrentPeriod = m.CurrentValue.Year * 100 + m.CurrentValue.Month;
 
                 // Load availabilities by current period
                 await LoadKitsAvailabilitiesAsync(_appState.UserInfo.Current.CdgId, CurrentPeriod, true);

@@ -170,6 +170,13 @@ namespace Victoria.DelegateApp.Portable.ViewModels
         {
             base.OnCultureChanged(obj, mess);
             InitCategories();
+            // The selection moves to the same category in the new list.
+            selectedCategory = Categories.FirstOrDefault(f => f.Id == selectedCategory?.Id);
+            if (selectedCategory != null)
+            {
+                selectedCategory.IsSelected = true;
+            }
+            RaisePropertyChanged(nameof(SelectedCategory));
         }
 
         protected override void OnConnectivityChangedMessage(object obj, ConnectivityChangedMessage mess)

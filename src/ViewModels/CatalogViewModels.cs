@@ -137,8 +137,8 @@ namespace Victoria.DelegateApp.Portable.ViewModels
             set
             {
                 SetProperty(ref code, value);
-                RaisePropertyChanged("ResolvedSource");
-                RaisePropertyChanged("ResolvedSourceHigh");
+                RaisePropertyChanged(nameof(PictureSourceLow));
+                RaisePropertyChanged(nameof(PictureSourceHigh));
             }
         }
 
@@ -153,13 +153,13 @@ namespace Victoria.DelegateApp.Portable.ViewModels
         public string PictureRef
         {
             get { return pictureRef; }
-            set { SetProperty(ref pictureRef, value); }
+            set { SetProperty(ref pictureRef, value); RaisePropertyChanged(nameof(PictureSourceLow)); RaisePropertyChanged(nameof(PictureSourceHigh)); }
         }
 
         public string PicturePath
         {
             get { return picturePath; }
-            set { SetProperty(ref picturePath, value); }
+            set { SetProperty(ref picturePath, value); RaisePropertyChanged(nameof(PictureSourceLow)); RaisePropertyChanged(nameof(PictureSourceHigh)); }
         }
 
         public string PictureSourceLow

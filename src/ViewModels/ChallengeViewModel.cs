@@ -43,7 +43,7 @@ namespace Victoria.DelegateApp.Portable.ViewModels
 
         public double ResolvedDone => IsDone ? Target : (Done + Forecast) > Target ? Target : (Done + Forecast);
 
-        public bool IsDone => Remaining < 0;
+        public bool IsDone => Remaining <= 0;
         public bool IsVip => ChallengeInfo?.ChallengeId == 9;
         public bool IsNotDone => !IsDone;
 

@@ -26,7 +26,7 @@ namespace Victoria.DelegateApp.Portable.ViewModels
         public ContactInfoViewModel Contact
         {
             get { return contact; }
-            set { SetProperty(ref contact, value); }
+            set { SetProperty(ref contact, value); RaisePropertyChanged(nameof(CanSendEmail)); }
         }
 
         public ICommand MapCommand

@@ -115,7 +115,7 @@ namespace Victoria.DelegateApp.Portable.ViewModels
             IsConnected = appState.IsConnected;
 
             items = new HasMoreCollectionViewModelBase<ContactInfoViewModel>();
-            searchedItems = new HasMoreCollectionViewModelBase<ContactInfoViewModel>();
+            searchedItems = new HasMoreCollectionViewModelBase<ContactInfoViewModel>(new List<ContactInfoViewModel>());
 
             OpenCommand = new Command<object>(async contact => await OnOpenCommand(contact));
             AddCommand = new Command(async contact => await OnAddCommand(), contact => IsConnected);

@@ -208,7 +208,7 @@ namespace Victoria.DelegateApp.Portable.ViewModels
         }
 
         private void OnDashboardVicsDataReceivedMessage(object s, DataReceivedMessage<DashboardVicsResponse> mess)
-            => Vics.Vics = new ObservableCollection<VicViewModel>(mess.Data.Data.Select(v => new VicViewModel(v, Loc)).ToList());
+            => Vics.Vics = new ObservableCollection<VicViewModel>(mess.Data?.Data?.Select(v => new VicViewModel(v, Loc)).ToList() ?? new List<VicViewModel>());
 
 
         #endregion Specific event Handlers
@@ -269,7 +269,7 @@ namespace Victoria.DelegateApp.Portable.ViewModels
         {
             if (!IsPerformingVics) return false;
             IsBusy = true;
-            await _dashboardServices.GetVicsDataAsync(true);
+            await _dashboardServices.GetVicsDataAsync(force);
             IsBusy = false;
             return true;
         }

@@ -36,7 +36,7 @@ namespace Victoria.DelegateApp.Portable.ViewModels
             LastChallengeId = _appState.UserInfo.Current.LastChallengeId;
 
             TextInfo textInfo = new CultureInfo("fr-FR", false).TextInfo;
-            this.WelcomeMessage = string.Format(Loc[Messages.Message_LandingWelcomeMessage], textInfo.ToTitleCase(_appState.UserInfo.Current?.FullName?.ToLower()));
+            this.WelcomeMessage = string.Format(Loc[Messages.Message_LandingWelcomeMessage], textInfo.ToTitleCase(_appState.UserInfo.Current?.FullName?.ToLower() ?? string.Empty));
 
             MessagingCenter.Subscribe<object, UserChangedMessage>(this, string.Empty, new Action<object, UserChangedMessage>(OnUserChangedMessage));
 
@@ -46,7 +46,7 @@ namespace Victoria.DelegateApp.Portable.ViewModels
         private void OnUserChangedMessage(object arg1, UserChangedMessage mess)
         {
             TextInfo textInfo = new CultureInfo("fr-FR", false).TextInfo;
-            this.WelcomeMessage = string.Format(Loc[Messages.Message_LandingWelcomeMessage], textInfo.ToTitleCase(mess.UserInfo.Current?.FullName?.ToLower()));
+            this.WelcomeMessage = string.Format(Loc[Messages.Message_LandingWelcomeMessage], textInfo.ToTitleCase(mess.UserInfo.Current?.FullName?.ToLower() ?? string.Empty));
             if (mess.UserInfo.Current != null)
             {
                 LastChallengeId = mess.UserInfo.Current.LastChallengeId;

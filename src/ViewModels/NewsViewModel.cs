@@ -79,8 +79,9 @@ namespace Victoria.DelegateApp.Portable.ViewModels
             {
                 SetProperty(ref searchText, value);
                 // IsSearchMode has no setter of its own, so its change is announced here whenever
-                // SearchText changes.
+                // SearchText changes, with PostItems, which then reads the other list.
                 RaisePropertyChanged(nameof(IsSearchMode));
+                RaisePropertyChanged(nameof(PostItems));
             }
         }
 
@@ -206,17 +207,15 @@ namespace Victoria.DelegateApp.Portable.ViewModels
                 // Sorting descending and taking the last item gives the minimum. For example,
                 // dates 10:00, 09:00 and 08:00 give 08:00.
                 LastLoadedPostDate = PostItems.OrderByDescending(o => o.LastUpdateDate).LastOrDefault()?.LastUpdateDate;
-            });
 
-            // This runs right away, possibly before the main-thread block above has applied the
-            // data.
-            IsBusy = false;
+                // Only once the paging date is set may a next page be asked for.
+                IsBusy = false;
+            });
         }
 
         /// <summary>
-        /// A post already in the active list is updated or removed. An id not found there is
-        /// inserted at index 0, whatever the message's Action is. The lookup runs before the
-        /// main-thread dispatch.
+        /// A post already in the active list is updated or removed. An updated id not found in the
+        /// feed (a new post) is inserted at index 0. The lookup runs before the main-thread dispatch.
         /// </summary>
         private void OnPostChanged(object obj, PostUpdateMessage mess)
         {
@@ -237,7 +236,7 @@ namespace Victoria.DelegateApp.Portable.ViewModels
                             return;
                     }
                 }
-                else
+                else if (mess.Action == FetchAction.UpdateItem && !IsSearchMode)
                 {
                     PostItems.Insert(0, _viewModelsFactory.CreatePostViewModel(this, mess.PostDto));
                 }

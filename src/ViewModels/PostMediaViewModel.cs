@@ -55,5 +55,7 @@ namespace Victoria.DelegateApp.Portable.ViewModels
             IsNew = true;
             IsLocal = true;
         }
+
+        public PostMediaViewModel Clone() => (PostMediaViewModel)MemberwiseClone();
     }
 }

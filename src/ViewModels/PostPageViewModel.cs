@@ -158,14 +158,18 @@ namespace Victoria.DelegateApp.Portable.ViewModels
             if (file == null)
                 return;
 
-            Post.AddMedia(StorageContainerType.Images, file.Path, file.GetStream());
+            using (file)
+            using (var stream = file.GetStream())
+            {
+                Post.AddMedia(StorageContainerType.Images, file.Path, stream);
+            }
         }
 
         public async Task PickMedia()
         {
             await CrossMedia.Current.Initialize();
 
-            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsPickPhotoSupported)
+            if (!CrossMedia.Current.IsPickPhotoSupported)
             {
                 return;
             }
@@ -181,7 +185,11 @@ namespace Victoria.DelegateApp.Portable.ViewModels
             if (file == null)
                 return;
 
-            Post.AddMedia(StorageContainerType.Images, file.Path, file.GetStream());
+            using (file)
+            using (var stream = file.GetStream())
+            {
+                Post.AddMedia(StorageContainerType.Images, file.Path, stream);
+            }
         }
 
         private async Task SaveNewPost()
@@ -202,7 +210,7 @@ namespace Victoria.DelegateApp.Portable.ViewModels
                     }
                     catch (Exception ex)
                     {
-
+                        UserDialogs.Instance.Toast(new ToastConfig(Loc["Message_GenericErrorMessage"]));
                     }
                     finally
                     {
@@ -229,7 +237,7 @@ namespace Victoria.DelegateApp.Portable.ViewModels
             }
             catch (Exception ex)
             {
-
+                UserDialogs.Instance.Toast(new ToastConfig(Loc["Message_GenericErrorMessage"]));
             }
         }
 

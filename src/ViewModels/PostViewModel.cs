@@ -149,7 +149,7 @@ namespace Victoria.DelegateApp.Portable.ViewModels
                         else if (minutes < 60 * 24)
                             return string.Format("{0} heures", Math.Floor((double)(minutes / 60)));
                         else
-                            return string.Format("{0} mois", Math.Floor((double)(minutes / 60 / 30)));
+                            return string.Format("{0} mois", Math.Floor((double)(minutes / 60 / 24 / 30)));
 
                     default:
                         if (minutes < 1)
@@ -159,7 +159,7 @@ namespace Victoria.DelegateApp.Portable.ViewModels
                         else if (minutes < 60 * 24)
                             return string.Format("{0} uren", Math.Floor((double)(minutes / 60)));
                         else
-                            return string.Format("{0} maand(en)", Math.Floor((double)(minutes / 60 / 30)));
+                            return string.Format("{0} maand(en)", Math.Floor((double)(minutes / 60 / 24 / 30)));
 
                 }
             }
@@ -337,7 +337,10 @@ namespace Victoria.DelegateApp.Portable.ViewModels
 
         public PostViewModel Clone()
         {
-            return (PostViewModel)this.MemberwiseClone();
+            // The photos are copied, so that editing the copy leaves this post's photos as they are.
+            var clone = (PostViewModel)this.MemberwiseClone();
+            clone.InternalMedias = new ObservableCollection<PostMediaViewModel>(InternalMedias.Select(m => m.Clone()));
+            return clone;
         }
 
         public void Refresh()

@@ -62,8 +62,7 @@ namespace Victoria.DelegateApp.Portable.ViewModels
 
         async void OnChangeContext()
         {
-            // Whitespace-only input passes this check and is sent to ConnectAs as an empty ID.
-            if (string.IsNullOrEmpty(UserId))
+            if (string.IsNullOrWhiteSpace(UserId))
             {
                 return;
             }

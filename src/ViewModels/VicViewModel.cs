@@ -98,7 +98,7 @@ namespace Victoria.DelegateApp.Portable.ViewModels
                     case ChallengeStatus.Succeed:
                         return string.Format(_loc["Message_ChallengeDone"], Name);
                     case ChallengeStatus.Ongoing:
-                        return string.Format(_loc["Dashboard_VicRemainingText"], Remaining, Math.Ceiling(Remaining / DemoAverage), RemainingDays);
+                        return string.Format(_loc["Dashboard_VicRemainingText"], Remaining, DemoAverage == 0 ? 0 : Math.Ceiling(Remaining / DemoAverage), RemainingDays);
                     case ChallengeStatus.Failed:
                         return _loc["Dashboard_VicFailedText"];
                     default:

@@ -49,7 +49,7 @@ namespace Plugin.Media.Abstractions
     }
 
     /// <summary>A photo file on the device.</summary>
-    public class MediaFile
+    public class MediaFile : IDisposable
     {
         public MediaFile(string path)
         {
@@ -62,6 +62,11 @@ namespace Plugin.Media.Abstractions
         public Stream GetStream()
         {
             return new MemoryStream(File.ReadAllBytes(Path));
+        }
+
+        /// <summary>Nothing stays open here: each stream is read in full when it is got.</summary>
+        public void Dispose()
+        {
         }
     }
 

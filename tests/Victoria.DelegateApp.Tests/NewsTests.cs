@@ -52,6 +52,9 @@ namespace Victoria.DelegateApp.Tests
             Assert.Contains("(#18)", screen);
             Assert.DoesNotContain("(#26)", screen);
             Assert.Contains("(#26)", session.Do("type Zoeken "));
+            session.Do("type Zoeken collier", "offline");
+            Assert.Contains("(#26)", session.Do("type Zoeken "));
+            session.Do("online");
 
             session.Do("tap icon_like.png");
             Assert.Contains("FR1003", store.PostById(26).Likes);
@@ -201,10 +204,15 @@ namespace Victoria.DelegateApp.Tests
             screen = session.Do("tap icon_3dots.png", "tap Bericht verwijderen", "answer Ja");
             Assert.DoesNotContain(store.Posts, p => p.Id == 26);
             Assert.DoesNotContain("(#26)", screen);
+
+            // A post found by the search, older than the feed loaded so far.
+            screen = session.Do("type Zoeken (#10)", "tap icon_3dots.png", "tap Bericht verwijderen", "answer Ja");
+            Assert.DoesNotContain(store.Posts, p => p.Id == 10);
+            Assert.DoesNotContain("vendredi. (#10)", screen);
         }
 
         [Fact]
-        public void AnEmptyPostIsNotSentAndARemovedPhotoIsNotUploaded()
+        public void AnEmptyPostIsNotSentARemovedPhotoIsNotUploadedAndACancelledEditKeepsThePhotos()
         {
             using var session = new PhoneSession();
             var store = global::Backend.BackendHost.StoreOf(session.Backend);
@@ -220,6 +228,9 @@ namespace Victoria.DelegateApp.Tests
             Assert.DoesNotContain("(image from the device)", screen);
             Assert.Equal(26, store.Posts.Count);
             Assert.Single(store.Blobs);
+
+            screen = session.Do("back", "type Zoeken (#16)", "tap icon_3dots.png", "tap Bericht bewerken", "tap icon_cross_red.png", "back");
+            Assert.Contains("record ! (#16)\n(image http", screen);
         }
     }
 }

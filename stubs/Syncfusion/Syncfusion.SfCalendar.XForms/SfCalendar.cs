@@ -31,7 +31,7 @@ namespace Syncfusion.SfCalendar.XForms
     {
     }
 
-    /// <summary>Given to MonthChangedCommand when the shown month changes: the dates of that month.</summary>
+    /// <summary>Given to MonthChangedCommand when the shown month changes: the dates of the month's grid.</summary>
     public class MonthChangedEventArgs : EventArgs
     {
         public MonthChangedEventArgs(DateTime previousValue, DateTime currentValue, IList<DateTime> visibleDates)
@@ -169,12 +169,14 @@ namespace Syncfusion.SfCalendar.XForms
             }
         }
 
+        /// <summary>The grid then holds six whole weeks: the days of the months before and after too.</summary>
         public bool ShowLeadingAndTrailingDays { get; set; }
 
         public SelectionMode SelectionMode { get; set; }
 
         public bool ShowYearView { get; set; }
 
+        /// <summary>The first column of the grid, 0 for Sunday.</summary>
         public int FirstDayofWeek { get; set; }
 
         public InlineViewMode InlineViewMode { get; set; }
@@ -206,8 +208,14 @@ namespace Syncfusion.SfCalendar.XForms
 
         void AnnounceMonth(DateTime previous)
         {
-            var dates = Enumerable.Range(0, DateTime.DaysInMonth(displayDate.Year, displayDate.Month))
-                .Select(d => displayDate.AddDays(d)).ToList();
+            var first = displayDate;
+            var count = DateTime.DaysInMonth(displayDate.Year, displayDate.Month);
+            if (ShowLeadingAndTrailingDays)
+            {
+                first = displayDate.AddDays(-(((int)displayDate.DayOfWeek - FirstDayofWeek + 7) % 7));
+                count = 42;
+            }
+            var dates = Enumerable.Range(0, count).Select(d => first.AddDays(d)).ToList();
             var args = new MonthChangedEventArgs(previous, displayDate, dates);
             var command = MonthChangedCommand;
             if (command != null && command.CanExecute(args))
