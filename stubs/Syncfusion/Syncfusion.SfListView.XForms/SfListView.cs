@@ -117,9 +117,8 @@ namespace Syncfusion.ListView.XForms
         readonly Button loadMoreButton;
         readonly Dictionary<object, ListViewItem> recordViews = new Dictionary<object, ListViewItem>(ReferenceComparer.Instance);
         readonly HashSet<object> collapsedKeys = new HashSet<object>();
-        readonly object gate = new object();
+        readonly Syncfusion.StandIn.MainThreadRefresh regenerator;
         INotifyCollectionChanged observedSource;
-        bool regeneratePending;
         Orientation orientation;
         LoadMoreOption loadMoreOption;
         LoadMorePosition loadMorePosition = LoadMorePosition.Bottom;
@@ -127,6 +126,7 @@ namespace Syncfusion.ListView.XForms
 
         public SfListView()
         {
+            regenerator = new Syncfusion.StandIn.MainThreadRefresh(Regenerate);
             host = new StackLayout { Spacing = 0 };
             loadMoreButton = new Button { Text = "Load More", IsVisible = false };
             loadMoreButton.Clicked += (s, e) => LoadMore();
@@ -409,30 +409,7 @@ namespace Syncfusion.ListView.XForms
         }
 
         /// <summary>Regenerates now on the main thread; from another thread, once, on the main thread.</summary>
-        void RequestRegenerate()
-        {
-            if (IsInvokeRequired())
-            {
-                lock (gate)
-                {
-                    if (regeneratePending)
-                    {
-                        return;
-                    }
-                    regeneratePending = true;
-                }
-                Device.BeginInvokeOnMainThread(() =>
-                {
-                    lock (gate)
-                    {
-                        regeneratePending = false;
-                    }
-                    Regenerate();
-                });
-                return;
-            }
-            Regenerate();
-        }
+        void RequestRegenerate() => regenerator.Request();
 
         void Regenerate()
         {
