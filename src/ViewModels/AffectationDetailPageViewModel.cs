@@ -124,12 +124,12 @@ namespace Victoria.DelegateApp.Portable.ViewModels
 
             if (await _dialogService.DisplayAlertAsync(Loc["Message_Alert"], Loc["Message_DemoUnaffectConfirmation"], Loc["Global_Yes"], Loc["Global_No"]))
             {
-                var demo = await _demosServices.UpdateDemoStatusAsync(affectation.Id, 2, null);
-                if (demo != null)
+                var updatedDemo = await _demosServices.UpdateDemoStatusAsync(affectation.Id, 2, null);
+                if (updatedDemo != null)
                 {
-                    if (demo.Id == Demo.Id)
+                    if (updatedDemo.Id == Demo.Id)
                     {
-                        Demo.UpdateWithDto(demo);
+                        Demo.UpdateWithDto(updatedDemo);
                         RaisePropertyChanged("Demo");
                         RaisePropertyChanged("CanAffect");                        
                     }
@@ -148,10 +148,10 @@ namespace Victoria.DelegateApp.Portable.ViewModels
 
             if (await _dialogService.DisplayAlertAsync(Loc["Message_Alert"], Loc["Message_DemoRefusalConfirmation"], Loc["Global_Yes"], Loc["Global_No"]))
             {
-                var demo = await _demosServices.UpdateDemoStatusAsync(Demo.Id, 3, null);
-                if (demo != null)
+                var updatedDemo = await _demosServices.UpdateDemoStatusAsync(Demo.Id, 3, null);
+                if (updatedDemo != null)
                 {
-                    Demo.UpdateWithDto(demo);
+                    Demo.UpdateWithDto(updatedDemo);
                     RaisePropertyChanged("Demo");
                     RaisePropertyChanged("CanAffect");
                 }
@@ -167,17 +167,17 @@ namespace Victoria.DelegateApp.Portable.ViewModels
 
             if (await _dialogService.DisplayAlertAsync(Loc["Message_Alert"], string.Format(Loc["Message_DemoAffectConfirmation"], kit), Loc["Global_Yes"], Loc["Global_No"]))
             {
-                var demo = await _demosServices.UpdateDemoStatusAsync(Demo.Id, 1, kit);
-                if (demo != null)
+                var updatedDemo = await _demosServices.UpdateDemoStatusAsync(Demo.Id, 1, kit);
+                if (updatedDemo != null)
                 {
-                    Demo.UpdateWithDto(demo);
+                    Demo.UpdateWithDto(updatedDemo);
                     RaisePropertyChanged("Demo");
                     RaisePropertyChanged("CanAffect");
                     
                     var affectationKit = Kits.FirstOrDefault(f => f.Kit == kit);
                     if(affectationKit != null)
                     {
-                        affectationKit.CurrentAffectation.UpdateWithDto(demo);
+                        affectationKit.CurrentAffectation.UpdateWithDto(updatedDemo);
                         RaisePropertyChanged("Kits");
                     }
                 }

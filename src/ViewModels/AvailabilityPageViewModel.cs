@@ -131,7 +131,7 @@ namespace Victoria.DelegateApp.Portable.ViewModels
 
                 var tempEvents = new CalendarEventCollection();
 
-                var getFirstWeekEnd = false;
+                var firstWeekEndSelected = false;
 
                 var cursorDate = FirstVisibleDate.Date;
                 do
@@ -147,10 +147,10 @@ namespace Victoria.DelegateApp.Portable.ViewModels
                     }
 
                     // Select first Saturday for Calendar selection
-                    if (!getFirstWeekEnd && cursorDate.DayOfWeek == DayOfWeek.Saturday)
+                    if (!firstWeekEndSelected && cursorDate.DayOfWeek == DayOfWeek.Saturday)
                     {
                         SelectedDate = cursorDate;
-                        getFirstWeekEnd = true;
+                        firstWeekEndSelected = true;
                     }
 
                     cursorDate = cursorDate.AddDays(1);
@@ -165,7 +165,7 @@ namespace Victoria.DelegateApp.Portable.ViewModels
         {
             tempEvents.Add(new CalendarInlineEvent()
             {
-                Color = GetAvalabilityColor(dto.KitsCount, dto.Type1Count),
+                Color = GetAvailabilityColor(dto.KitsCount, dto.Type1Count),
                 StartTime = dto.Date.AddHours(8),
                 EndTime = dto.Date.AddHours(11),
                 Subject = string.Format(Loc["Label_KitsAvailability"], dto.KitsCount - dto.Type1Count >= 0 ? dto.KitsCount - dto.Type1Count : 0, dto.KitsCount)
@@ -173,7 +173,7 @@ namespace Victoria.DelegateApp.Portable.ViewModels
 
             tempEvents.Add(new CalendarInlineEvent()
             {
-                Color = GetAvalabilityColor(dto.KitsCount, dto.Type2Count),
+                Color = GetAvailabilityColor(dto.KitsCount, dto.Type2Count),
                 StartTime = dto.Date.AddHours(11),
                 EndTime = dto.Date.AddHours(17).AddMinutes(30),
                 Subject = string.Format(Loc["Label_KitsAvailability"], dto.KitsCount - dto.Type2Count >= 0 ? dto.KitsCount - dto.Type2Count : 0, dto.KitsCount)
@@ -181,7 +181,7 @@ namespace Victoria.DelegateApp.Portable.ViewModels
 
             tempEvents.Add(new CalendarInlineEvent()
             {
-                Color = GetAvalabilityColor(dto.KitsCount, dto.Type3Count),
+                Color = GetAvailabilityColor(dto.KitsCount, dto.Type3Count),
                 StartTime = dto.Date.AddHours(17).AddMinutes(30),
                 EndTime = dto.Date.AddHours(23).AddMinutes(59),
                 Subject = string.Format(Loc["Label_KitsAvailability"], dto.KitsCount - dto.Type3Count >= 0 ? dto.KitsCount - dto.Type3Count : 0, dto.KitsCount)
@@ -192,7 +192,7 @@ namespace Victoria.DelegateApp.Portable.ViewModels
         {
             tempEvents.Add(new CalendarInlineEvent()
             {
-                Color = GetAvalabilityColor(10, 0),
+                Color = GetAvailabilityColor(10, 0),
                 StartTime = date.AddHours(8),
                 EndTime = date.AddHours(11),
                 Subject = string.Format(Loc["Label_KitsAvailability"], kitsCount, kitsCount)
@@ -200,7 +200,7 @@ namespace Victoria.DelegateApp.Portable.ViewModels
 
             tempEvents.Add(new CalendarInlineEvent()
             {
-                Color = GetAvalabilityColor(10, 0),
+                Color = GetAvailabilityColor(10, 0),
                 StartTime = date.AddHours(11),
                 EndTime = date.AddHours(17).AddMinutes(30),
                 Subject = string.Format(Loc["Label_KitsAvailability"], kitsCount, kitsCount)
@@ -208,7 +208,7 @@ namespace Victoria.DelegateApp.Portable.ViewModels
 
             tempEvents.Add(new CalendarInlineEvent()
             {
-                Color = GetAvalabilityColor(10, 0),
+                Color = GetAvailabilityColor(10, 0),
                 StartTime = date.AddHours(17).AddMinutes(30),
                 EndTime = date.AddHours(23).AddMinutes(59),
                 Subject = string.Format(Loc["Label_KitsAvailability"], kitsCount, kitsCount)
@@ -224,7 +224,7 @@ namespace Victoria.DelegateApp.Portable.ViewModels
             return true;
         }
 
-        private Color GetAvalabilityColor(short kitCount, short typeCount)
+        private Color GetAvailabilityColor(short kitCount, short typeCount)
         {
             if (typeCount >= kitCount)
             {

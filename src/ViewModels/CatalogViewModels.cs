@@ -46,7 +46,7 @@ namespace Victoria.DelegateApp.Portable.ViewModels
         bool isInCollection;
         bool isSales;
         string catalogPage;
-        DateTime eTA;
+        DateTime eta;
 
         public string Code
         {
@@ -104,8 +104,8 @@ namespace Victoria.DelegateApp.Portable.ViewModels
 
         public DateTime ETA
         {
-            get { return eTA; }
-            set { SetProperty(ref eTA, value); }
+            get { return eta; }
+            set { SetProperty(ref eta, value); }
         }
 
         public string StockDisplay { get; set; }

@@ -38,7 +38,7 @@ namespace Victoria.DelegateApp.Portable.ViewModels
 
         public ContactEditPageViewModel(INavigationService navigationService, ILocalisationManager locManager) : base(navigationService, locManager)
         {
-            SaveCommand = new Command(async (contact) => await OnSaveCommand(), (contact) => IsConnected);
+            SaveCommand = new Command(async (obj) => await OnSaveCommand(), (obj) => IsConnected);
         }
         private async Task OnSaveCommand()
         {

@@ -118,7 +118,7 @@ namespace Victoria.DelegateApp.Portable.ViewModels
             searchedItems = new HasMoreCollectionViewModelBase<ContactInfoViewModel>(new List<ContactInfoViewModel>());
 
             OpenCommand = new Command<object>(async contact => await OnOpenCommand(contact));
-            AddCommand = new Command(async contact => await OnAddCommand(), contact => IsConnected);
+            AddCommand = new Command(async obj => await OnAddCommand(), obj => IsConnected);
             RefreshCommand = new Command(async () => await LoadContactsAsync());
             OnLoadMoreCommand = new Command(async () => await LoadMoreContactsAsync(), () => CanLoadMore);
 
@@ -145,8 +145,7 @@ namespace Victoria.DelegateApp.Portable.ViewModels
             Items.PageIndex = 0;
 
             // Load contacts from the service
-            var canLoadMore = await _contactServices.GetContactsAsync(null, SearchText, 0, FetchAction.Refresh);
-            CanLoadMore = canLoadMore;
+            CanLoadMore = await _contactServices.GetContactsAsync(null, SearchText, 0, FetchAction.Refresh);
 
             IsBusy = false;
         }
@@ -161,8 +160,7 @@ namespace Victoria.DelegateApp.Portable.ViewModels
             Items.PageIndex += 1;
 
             // Load contacts from the service
-            var canLoadMore = await _contactServices.GetContactsAsync(null, SearchText, Items.PageIndex, FetchAction.LoadMore);
-            CanLoadMore = canLoadMore;
+            CanLoadMore = await _contactServices.GetContactsAsync(null, SearchText, Items.PageIndex, FetchAction.LoadMore);
 
             IsBusy = false;
         }

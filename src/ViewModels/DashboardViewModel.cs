@@ -40,7 +40,7 @@ namespace Victoria.DelegateApp.Portable.ViewModels
         private DateTime selectedPeriod;
         private DelegateType delegateType;
         private bool isPerformingVics;
-        private string selectedtabName;
+        private string selectedTabName;
 
         private ObservableCollection<DashboardStepsViewModel> steps = new ObservableCollection<DashboardStepsViewModel>();
         private VicsDashBoardViewModel vics = new VicsDashBoardViewModel();
@@ -89,7 +89,7 @@ namespace Victoria.DelegateApp.Portable.ViewModels
         public DelegateType DelegateType { get => delegateType; set { if (value != delegateType) { SetProperty(ref delegateType, value); RaisePropertyChanged(nameof(IsDelegate)); RaisePropertyChanged(nameof(IsCdg)); RaisePropertyChanged(nameof(CurrentChallengesViewModel)); } } }
 
         public bool IsPerformingVics { get => isPerformingVics; set => SetProperty(ref isPerformingVics, value); }
-        public string SelectedTabName { get => selectedtabName; set { SetProperty(ref selectedtabName, value); Task.Run(async () => await OnRefreshAsync(false)); DelegateButton?.RaiseUpdate(); CdgButton?.RaiseUpdate(); RsButton?.RaiseUpdate(); } }
+        public string SelectedTabName { get => selectedTabName; set { SetProperty(ref selectedTabName, value); Task.Run(async () => await OnRefreshAsync(false)); DelegateButton?.RaiseUpdate(); CdgButton?.RaiseUpdate(); RsButton?.RaiseUpdate(); } }
 
         public bool IsPastMonth => SelectedPeriod < CurrentPeriod;
         public bool IsDelegate => DelegateType == DelegateType.Delegate;
@@ -132,15 +132,15 @@ namespace Victoria.DelegateApp.Portable.ViewModels
             this.CdgButton = new DelegateTypeViewModel() { Index = 1, DelegateType = DelegateType.Cdg, Source = $"{Icons.CdgOff}.png", SelectedSource = $"{Icons.CdgOn}.png", IsVisible = MustShowToolbar ? _appState.UserInfo.Current?.DelegateType >= DelegateType.Cdg : false };
             this.RsButton = new DelegateTypeViewModel() { Index = 2, DelegateType = DelegateType.Rs, Source = $"{Icons.RsOff}.png", SelectedSource = $"{Icons.RsOn}.png", IsVisible = MustShowToolbar ? _appState.UserInfo.Current?.DelegateType >= DelegateType.Rs : false };
 
-            this.DelegateSelectedCommand = new Command<DelegateType>(onDelelegateSelected);
+            this.DelegateSelectedCommand = new Command<DelegateType>(OnDelegateSelected);
             this.GoPreviousMonthCommand = new Command(() => { SelectedPeriod = SelectedPeriod.AddMonths(-1); });
             this.GoNextMonthCommand = new Command(() => { SelectedPeriod = SelectedPeriod.AddMonths(1); });
             this.RefreshCommand = new Command(async () => await OnRefreshAsync(true));
 
-            MessagingCenter.Subscribe<object, DataReceivedMessage<DashboardDataResponse>>(this, string.Empty, OnDashboardMontlyDataReceivedMessage);
+            MessagingCenter.Subscribe<object, DataReceivedMessage<DashboardDataResponse>>(this, string.Empty, OnDashboardMonthlyDataReceivedMessage);
             MessagingCenter.Subscribe<object, DataReceivedMessage<DashboardVicsResponse>>(this, string.Empty, OnDashboardVicsDataReceivedMessage);
 
-            onDelelegateSelected(_appState.UserInfo.Current.DelegateType);
+            OnDelegateSelected(_appState.UserInfo.Current.DelegateType);
 
             Task.Run(async () => await OnRefreshAsync(false));
             Task.Run(async () => await LoadVicsDataAsync(false));
@@ -184,7 +184,7 @@ namespace Victoria.DelegateApp.Portable.ViewModels
         }
         #endregion generic event Handlers
         #region Specific event Handlers
-        private async void OnDashboardMontlyDataReceivedMessage(object s, DataReceivedMessage<DashboardDataResponse> mess)
+        private async void OnDashboardMonthlyDataReceivedMessage(object s, DataReceivedMessage<DashboardDataResponse> mess)
         {
             if (mess.Data == null)
             {
@@ -193,12 +193,12 @@ namespace Victoria.DelegateApp.Portable.ViewModels
                 return;
             }
 
-            var _challengeInfos = await _dashboardServices.GetChallengeInfosAsync(mess.Data.Period);
-            if (_challengeInfos == null)
+            var challengeInfos = await _dashboardServices.GetChallengeInfosAsync(mess.Data.Period);
+            if (challengeInfos == null)
             {
                 return;
             }
-            ChallengesViewModels = mess.Data.Data.Select(i => new DashboardChallengesViewModel(i, _challengeInfos)).ToList();
+            ChallengesViewModels = mess.Data.Data.Select(i => new DashboardChallengesViewModel(i, challengeInfos)).ToList();
             if (mess.Data.Period == ResolvedCurrentPeriod)
             {
                 this.CurrentWalletViewModel.UpdateWithDtos(mess.Data.Data);
@@ -214,7 +214,7 @@ namespace Victoria.DelegateApp.Portable.ViewModels
         #endregion Specific event Handlers
 
         #region private methods
-        private void onDelelegateSelected(DelegateType selectedType)
+        private void OnDelegateSelected(DelegateType selectedType)
         {
             DelegateButton.IsSelected = selectedType == DelegateType.Delegate;
             CdgButton.IsSelected = selectedType == DelegateType.Cdg;
@@ -229,22 +229,22 @@ namespace Victoria.DelegateApp.Portable.ViewModels
             {
                 return;
             }
-            var _steps = new List<DashboardStepsViewModel>();
+            var newSteps = new List<DashboardStepsViewModel>();
             foreach (var info in infos.Where(w => w.ChallengeId != 9 && w.TargetDelegateType == DelegateType.Delegate).ToList())
             {
-                _steps.Add(new DashboardStepsViewModel()
+                newSteps.Add(new DashboardStepsViewModel()
                 {
                     ChallengeInfo = info,
                     Done = info.ChallengeId == 9 ? currentWalletViewModel.VipCumulated : currentWalletViewModel.TurnoverCumulatedAsDelegate,
                     EventName = Loc[string.Format(Messages.Challenge_X, info.ChallengeId)]
                 });
             }
-            var toMatriarchyStep = _steps.OrderBy(o => o.Target).LastOrDefault();
+            var toMatriarchyStep = newSteps.OrderBy(o => o.Target).LastOrDefault();
             if (toMatriarchyStep != null)
             {
                 toMatriarchyStep.IsLast = true;
             }
-            Steps = new ObservableCollection<DashboardStepsViewModel>(_steps);
+            Steps = new ObservableCollection<DashboardStepsViewModel>(newSteps);
         }
         private void UpdateYearlyChallenges()
             => Steps.ForEach(e => { e.Done = e.IsVip ? currentWalletViewModel.VipCumulated : currentWalletViewModel.TurnoverCumulatedAsDelegate; });

@@ -124,15 +124,15 @@ namespace Victoria.DelegateApp.Portable.ViewModels
             items = new HasMoreCollectionViewModelBase<DemoInfoViewModel>();
             searchedItems = new HasMoreCollectionViewModelBase<DemoInfoViewModel>();
 
-            OpenCommand = new Command<object>(async (contact) =>
+            OpenCommand = new Command<object>(async (obj) =>
             {
-                await OnOpenCommand(contact);
+                await OnOpenCommand(obj);
             });
 
-            AddCommand = new Command<object>(async (contact) =>
+            AddCommand = new Command<object>(async (obj) =>
             {
                 await OnAddCommand();
-            }, (contact) => IsConnected);
+            }, (obj) => IsConnected);
 
             RefreshCommand = new Command(async () =>
             {
@@ -170,8 +170,7 @@ namespace Victoria.DelegateApp.Portable.ViewModels
             if (IsBusy) return;
             IsBusy = true;
             Items.PageIndex = 0;
-            var canLoadmore = await _demosServices.GetDemosAsync(null, SearchText, 0, FetchAction.Refresh);
-            CanLoadMore = canLoadmore;
+            CanLoadMore = await _demosServices.GetDemosAsync(null, SearchText, 0, FetchAction.Refresh);
             IsBusy = false;
         }
 
@@ -180,8 +179,7 @@ namespace Victoria.DelegateApp.Portable.ViewModels
             if (IsBusy) return;
             IsBusy = true;
             Items.PageIndex += 1;
-            var canLoadmore = await _demosServices.GetDemosAsync(null, SearchText, Items.PageIndex, FetchAction.LoadMore);
-            CanLoadMore = canLoadmore;
+            CanLoadMore = await _demosServices.GetDemosAsync(null, SearchText, Items.PageIndex, FetchAction.LoadMore);
             IsBusy = false;
         }
 

@@ -38,7 +38,7 @@ namespace Victoria.DelegateApp.Portable.ViewModels
             TextInfo textInfo = new CultureInfo("fr-FR", false).TextInfo;
             this.WelcomeMessage = string.Format(Loc[Messages.Message_LandingWelcomeMessage], textInfo.ToTitleCase(_appState.UserInfo.Current?.FullName?.ToLower() ?? string.Empty));
 
-            MessagingCenter.Subscribe<object, UserChangedMessage>(this, string.Empty, new Action<object, UserChangedMessage>(OnUserChangedMessage));
+            MessagingCenter.Subscribe<object, UserChangedMessage>(this, string.Empty, OnUserChangedMessage);
 
             this.OnPageSelection = new Command<string>(async (string pageName) => await NavigateToPageAsync(pageName));
         }

@@ -75,21 +75,21 @@ namespace Victoria.DelegateApp.Portable.ViewModels
         private void SetDeviceLanguage()
         {
             // First check if user settings not been set before or if override
-            string _currentLanguage = _appState.UserSettings.CurrentLanguage;
-            if (!string.IsNullOrEmpty(_currentLanguage))
+            string currentLanguage = _appState.UserSettings.CurrentLanguage;
+            if (!string.IsNullOrEmpty(currentLanguage))
             {
-                OnSelectLanguage(_currentLanguage);
+                OnSelectLanguage(currentLanguage);
                 return;
             }
 
             // Second check if os language is one of supported
-            _currentLanguage = CultureInfo.CurrentUICulture.Name.Substring(0, 2).ToLower();
-            switch (_currentLanguage)
+            currentLanguage = CultureInfo.CurrentUICulture.Name.Substring(0, 2).ToLower();
+            switch (currentLanguage)
             {
                 case "nl":
                 case "fr":
                 case "de":
-                    OnSelectLanguage(_currentLanguage);
+                    OnSelectLanguage(currentLanguage);
                     break;
                 default:
                     OnSelectLanguage("nl");

@@ -43,56 +43,56 @@ namespace Victoria.DelegateApp.Portable.ViewModels
 
                 // Whole minutes since the last update, floored. A future date gives a negative
                 // value and lands in the "just now" branch.
-                var span = Math.Floor((DateTime.Now - LastUpdateDate).TotalMinutes);
+                var minutes = Math.Floor((DateTime.Now - LastUpdateDate).TotalMinutes);
 
                 // Any language other than "fr" gets the Dutch texts.
                 if (App.CurrentLanguage == "fr")
                 {
-                    if (span < 1)
+                    if (minutes < 1)
                     {
                         return string.Format("A l'instant");
                     }
-                    else if (span < 60)
+                    else if (minutes < 60)
                     {
-                        return string.Format("{0} minutes", span);
+                        return string.Format("{0} minutes", minutes);
                     }
-                    else if (span < (24 * 60))
+                    else if (minutes < (24 * 60))
                     {
                         // For example, 135 minutes gives floor(2.25), which shows as 2.
-                        return string.Format("{0} heures", Math.Floor(span / 60));
+                        return string.Format("{0} heures", Math.Floor(minutes / 60));
                     }
-                    else if (span < (30 * 24 * 60))
+                    else if (minutes < (30 * 24 * 60))
                     {
-                        return string.Format("{0} jours", Math.Floor(span / 60 / 24));
+                        return string.Format("{0} jours", Math.Floor(minutes / 60 / 24));
                     }
                     else
                     {
                         // Months are counted as 30 days, so 64800 minutes (45 days) gives
                         // floor(1.5), which shows as 1.
-                        return string.Format("{0} mois", Math.Floor(span / 60 / 24 / 30));
+                        return string.Format("{0} mois", Math.Floor(minutes / 60 / 24 / 30));
                     }
                 }
                 else
                 {
-                    if (span < 1)
+                    if (minutes < 1)
                     {
                         return string.Format("Nu");
                     }
-                    else if (span < 60)
+                    else if (minutes < 60)
                     {
-                        return string.Format("{0} minute(n)", span);
+                        return string.Format("{0} minute(n)", minutes);
                     }
-                    else if (span < (24 * 60))
+                    else if (minutes < (24 * 60))
                     {
-                        return string.Format("{0} uren", Math.Floor(span / 60));
+                        return string.Format("{0} uren", Math.Floor(minutes / 60));
                     }
-                    else if (span < (30 * 24 * 60))
+                    else if (minutes < (30 * 24 * 60))
                     {
-                        return string.Format("{0} dagen", Math.Floor(span / 60 / 24));
+                        return string.Format("{0} dagen", Math.Floor(minutes / 60 / 24));
                     }
                     else
                     {
-                        return string.Format("{0} maand(en)", Math.Floor(span / 60 / 24 / 30));
+                        return string.Format("{0} maand(en)", Math.Floor(minutes / 60 / 24 / 30));
                     }
                 }
 

@@ -138,8 +138,7 @@ namespace Victoria.DelegateApp.Portable.ViewModels
                 var minutes = Math.Floor((DateTime.Now - LastUpdateDate).TotalMinutes);
 
 
-                string lang = App.CurrentLanguage;
-                switch (lang)
+                switch (App.CurrentLanguage)
                 {
                     case "fr":
                         if (minutes < 1)
@@ -147,9 +146,9 @@ namespace Victoria.DelegateApp.Portable.ViewModels
                         else if (minutes < 60)
                             return string.Format("{0} minutes", minutes);
                         else if (minutes < 60 * 24)
-                            return string.Format("{0} heures", Math.Floor((double)(minutes / 60)));
+                            return string.Format("{0} heures", Math.Floor(minutes / 60));
                         else
-                            return string.Format("{0} mois", Math.Floor((double)(minutes / 60 / 24 / 30)));
+                            return string.Format("{0} mois", Math.Floor(minutes / 60 / 24 / 30));
 
                     default:
                         if (minutes < 1)
@@ -157,9 +156,9 @@ namespace Victoria.DelegateApp.Portable.ViewModels
                         else if (minutes < 60)
                             return string.Format("{0} minute(n)", minutes);
                         else if (minutes < 60 * 24)
-                            return string.Format("{0} uren", Math.Floor((double)(minutes / 60)));
+                            return string.Format("{0} uren", Math.Floor(minutes / 60));
                         else
-                            return string.Format("{0} maand(en)", Math.Floor((double)(minutes / 60 / 24 / 30)));
+                            return string.Format("{0} maand(en)", Math.Floor(minutes / 60 / 24 / 30));
 
                 }
             }
