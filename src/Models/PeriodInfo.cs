@@ -19,10 +19,8 @@ namespace Victoria.DelegateApp.Portable.Models
 
             if (period > 3000)
             {
-                // Integer division already drops the month digits, so the rounding changes
-                // nothing.
-                int year = (int)Math.Round((double)(period / 100));
-                int month = (int)Math.Floor((double)(period - year * 100));
+                int year = period / 100;
+                int month = period - year * 100;
 
                 this.StartDate = new DateTime(year, month, 1);
                 this.EndDate = this.StartDate.AddMonths(1);

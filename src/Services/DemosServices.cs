@@ -226,14 +226,14 @@ namespace Victoria.DelegateApp.Portable.Services
         }
 
         /// <summary>
-        /// The cache flag is per user and per period, so each period is cached on its own. Force is
+        /// The cache key is per user and per period, so each period is cached on its own. Force is
         /// passed on to GetGenericData.
         /// </summary>
         public async Task<bool> GetKitsAvailabilitiesAsync(int delegateId, int period, bool force = false)
         {
-            var flag = $"{_appState.UserInfo.UserId}_kits_{period}";
+            var persistentKey = $"{_appState.UserInfo.UserId}_kits_{period}";
 
-            await GetGenericData(flag,
+            await GetGenericData(persistentKey,
                 () => _apiRepository.SafeCallAsync(api => api.GetKitsAvailabilitiesAsync(delegateId, period)),
                 force,
                 true);

@@ -114,8 +114,7 @@ namespace Victoria.DelegateApp.Portable.Services
 
 				// Each write pushes expiry to six months after the write. For example, a write in
 				// March expires in September.
-				var expiration = DateTimeOffset.Now;
-				expiration = expiration.AddMonths(6);
+				var expiration = DateTimeOffset.Now.AddMonths(6);
 
 
 				_logger.WriteLine(persistentKey + " insert into cache");
@@ -151,8 +150,7 @@ namespace Victoria.DelegateApp.Portable.Services
 
 			MessagingCenter.Send<object, PostUpdateMessage>(this, string.Empty, new PostUpdateMessage(dto, FetchAction.UpdateItem));
 
-			var expiration = DateTimeOffset.Now;
-			expiration = expiration.AddMonths(6);
+			var expiration = DateTimeOffset.Now.AddMonths(6);
 			await _cacheManager.InsertObjectAsync<PostsResponse>(persistentKey, cachedData, expiration);
 		}
 
@@ -189,8 +187,7 @@ namespace Victoria.DelegateApp.Portable.Services
 
 			MessagingCenter.Send<object, PostUpdateMessage>(this, string.Empty, new PostUpdateMessage(postDto, FetchAction.UpdateItem));
 
-			var expiration = DateTimeOffset.Now;
-			expiration = expiration.AddMonths(6);
+			var expiration = DateTimeOffset.Now.AddMonths(6);
 			await _cacheManager.InsertObjectAsync<PostsResponse>(persistentKey, cachedData, expiration);
 		}
 
@@ -214,8 +211,7 @@ namespace Victoria.DelegateApp.Portable.Services
 
 			MessagingCenter.Send<object, PostUpdateMessage>(this, string.Empty, new PostUpdateMessage(postDto, FetchAction.UpdateItem));
 
-			var expiration = DateTimeOffset.Now;
-			expiration = expiration.AddMonths(6);
+			var expiration = DateTimeOffset.Now.AddMonths(6);
 			await _cacheManager.InsertObjectAsync<PostsResponse>(persistentKey, cachedData, expiration);
 		}
 
@@ -237,8 +233,7 @@ namespace Victoria.DelegateApp.Portable.Services
 			// A post found by a search may not be in the cached feed: the message still names it.
 			MessagingCenter.Send<object, PostUpdateMessage>(this, string.Empty, new PostUpdateMessage(postDto ?? new PostDto { Id = postId }, FetchAction.DeleteItem));
 
-			var expiration = DateTimeOffset.Now;
-			expiration = expiration.AddMonths(6);
+			var expiration = DateTimeOffset.Now.AddMonths(6);
 			await _cacheManager.InsertObjectAsync<PostsResponse>(persistentKey, cachedData, expiration);
 		}
 

@@ -116,10 +116,10 @@ namespace Victoria.DelegateApp.Portable.Services
                     #region Turnovers
                     if (userProfile.DashboardResponse != null)
                     {
-                        var utrlifespan = DateTimeOffset.Now.AddDays(10);
+                        var expiration = DateTimeOffset.Now.AddDays(10);
                         string persistentKey = $"{_appState.UserInfo.UserId}_Turnovers_{userProfile.CurrentPeriod}";
 
-                        await _cacheManager.InsertObjectAsync(persistentKey, userProfile.DashboardResponse, utrlifespan);
+                        await _cacheManager.InsertObjectAsync(persistentKey, userProfile.DashboardResponse, expiration);
                         _logger.WriteLine(persistentKey + " inserted into cache");
                     }
 
@@ -193,10 +193,10 @@ namespace Victoria.DelegateApp.Portable.Services
                     #region Turnovers
                     if (userProfile.DashboardResponse != null)
                     {
-                        var utrlifespan = DateTimeOffset.Now.AddDays(10);
+                        var expiration = DateTimeOffset.Now.AddDays(10);
                         string persistentKey = $"{_appState.UserInfo.UserId}_Turnovers_{userProfile.CurrentPeriod}";
 
-                        await _cacheManager.InsertObjectAsync(persistentKey, userProfile.DashboardResponse, utrlifespan);
+                        await _cacheManager.InsertObjectAsync(persistentKey, userProfile.DashboardResponse, expiration);
                         _logger.WriteLine(persistentKey + " inserted into cache");
                     }
 
@@ -254,17 +254,17 @@ namespace Victoria.DelegateApp.Portable.Services
 
         public bool UpdateAppConfig(Models.Dto.AppConfigDto appConfig)
         {
-            var ui = _appState.AppConfig;
-            if (ui != null)
+            var config = _appState.AppConfig;
+            if (config != null)
             {
-                ui.IntranetUrl = appConfig.IntranetUrl;
-                ui.ArticlePicturePath = appConfig.ArticlePicturePath;
-                ui.ProfileImagePath = appConfig.ProfileImagePath;
-                ui.NewsBlobPath = appConfig.NewsBlobPath;
-                ui.LastResourceUpdateDate = appConfig.LastResourceUpdateDate;
-                ui.MinVersionToRun = appConfig.MinVersionToRun;
-                ui.MustInvalidateCache = appConfig.MustInvalidateCache;
-                ui.LastResourceUpdateDate = appConfig.LastResourceUpdateDate;
+                config.IntranetUrl = appConfig.IntranetUrl;
+                config.ArticlePicturePath = appConfig.ArticlePicturePath;
+                config.ProfileImagePath = appConfig.ProfileImagePath;
+                config.NewsBlobPath = appConfig.NewsBlobPath;
+                config.LastResourceUpdateDate = appConfig.LastResourceUpdateDate;
+                config.MinVersionToRun = appConfig.MinVersionToRun;
+                config.MustInvalidateCache = appConfig.MustInvalidateCache;
+                config.LastResourceUpdateDate = appConfig.LastResourceUpdateDate;
                 return true;
             }
             return false;
