@@ -14,7 +14,7 @@ namespace Victoria.DelegateApp.Portable.Controls
             get => (Color)GetValue(MainColorProperty);
             set => SetValue(MainColorProperty, value);
         }
-        private static void MainColorPropertyChanged(BindableObject bindable, object oldValue, object newValue) => ((bindable as HistoryControl).ControlSeries1 as ChartSeries).Color = (Color)newValue;
+        private static void MainColorPropertyChanged(BindableObject bindable, object oldValue, object newValue) => (bindable as HistoryControl).ControlSeries1.Color = (Color)newValue;
 
         public static readonly BindableProperty SubColorProperty = BindableProperty.Create("SubColor", typeof(Color), typeof(HistoryControl), Color.Default, BindingMode.OneWay, null, SubColorPropertyChanged);
         public Color SubColor

@@ -68,7 +68,7 @@ namespace Victoria.DelegateApp.Portable.Controls
 		{
 			this.InitializeComponent();
 
-			BindingContextChanged += this.ChallengeControl_BindingContextChanged;
+			BindingContextChanged += this.VicControl_BindingContextChanged;
 
 			MessagingCenter.Subscribe<object, CultureChangedMessage>(this, string.Empty, this.OnCultureChanged);
 		}
@@ -345,7 +345,7 @@ namespace Victoria.DelegateApp.Portable.Controls
 			}
 		}
 
-		private void ChallengeControl_BindingContextChanged(object sender, EventArgs e)
+		private void VicControl_BindingContextChanged(object sender, EventArgs e)
 		{
 			var vm = this.BindingContext as VicViewModel;
 			if (vm != null)

@@ -1,3 +1,6 @@
+using Xamarin.Forms.PlatformConfiguration;
+using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+
 namespace Victoria.DelegateApp.Portable.Views
 {
 	[Xamarin.Forms.Xaml.XamlCompilationAttribute(Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
@@ -6,7 +9,7 @@ namespace Victoria.DelegateApp.Portable.Views
 		public CatalogPage ()
 		{
 			this.InitializeComponent ();
-			global::Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SetLargeTitleDisplay (global::Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SetPreferredStatusBarUpdateAnimation (this.On<global::Xamarin.Forms.PlatformConfiguration.iOS> (), global::Xamarin.Forms.PlatformConfiguration.iOSSpecific.UIStatusBarAnimation.Fade), global::Xamarin.Forms.PlatformConfiguration.iOSSpecific.LargeTitleDisplayMode.Always);
+			On<iOS>().SetPreferredStatusBarUpdateAnimation(UIStatusBarAnimation.Fade).SetLargeTitleDisplay(LargeTitleDisplayMode.Always);
 		}
 
 		private void listView_ItemSelected (object sender, Xamarin.Forms.SelectedItemChangedEventArgs e)

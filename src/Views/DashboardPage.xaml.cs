@@ -25,7 +25,7 @@ namespace Victoria.DelegateApp.Portable.Views
         {
             if (BindingContext is DashboardViewModel vm)
             {
-                vm.SelectedTabName = ((Element)e.TabItem).AutomationId;
+                vm.SelectedTabName = e.TabItem.AutomationId;
             }
         }
         #endregion
