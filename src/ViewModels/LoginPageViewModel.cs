@@ -83,7 +83,7 @@ namespace Victoria.DelegateApp.Portable.ViewModels
             }
 
             // Second check if os language is one of supported
-            currentLanguage = CultureInfo.CurrentUICulture.Name.Substring(0, 2).ToLower();
+            currentLanguage = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName;
             switch (currentLanguage)
             {
                 case "nl":

@@ -158,11 +158,7 @@ namespace Victoria.DelegateApp.Portable.ViewModels
             if (file == null)
                 return;
 
-            using (file)
-            using (var stream = file.GetStream())
-            {
-                Post.AddMedia(StorageContainerType.Images, file.Path, stream);
-            }
+            AddPhoto(file);
         }
 
         public async Task PickMedia()
@@ -185,6 +181,12 @@ namespace Victoria.DelegateApp.Portable.ViewModels
             if (file == null)
                 return;
 
+            AddPhoto(file);
+        }
+
+        /// <summary>Adds the photo to the post, then closes the file and its stream.</summary>
+        private void AddPhoto(MediaFile file)
+        {
             using (file)
             using (var stream = file.GetStream())
             {

@@ -53,6 +53,7 @@ namespace Victoria.DelegateApp.Portable.Views
                     }
                 }
                 DashboardTabView.Items.Clear();
+                var titleFont = (OnPlatform<string>)Application.Current.Resources["OpenSansFont"];
 
                 //Challenges
                 DashboardTabView.Items.Add(new Syncfusion.XForms.TabView.SfTabItem
@@ -60,7 +61,7 @@ namespace Victoria.DelegateApp.Portable.Views
                     AutomationId = "ChallengesTab",
                     BindingContext = vm,
                     Title = vm.Loc["Page_Challenges"],
-                    TitleFontFamily = (OnPlatform<string>)Application.Current.Resources["OpenSansFont"],
+                    TitleFontFamily = titleFont,
                     SelectionColor = Color.Black,
                     TitleFontSize = 13,
                     Content = new DashboardChallengesPage{BindingContext = vm}
@@ -73,7 +74,7 @@ namespace Victoria.DelegateApp.Portable.Views
                         AutomationId = "WalletTab",
                         BindingContext = vm,
                         Title = vm.Loc["Page_Wallet"],
-                        TitleFontFamily = (OnPlatform<string>)Application.Current.Resources["OpenSansFont"],
+                        TitleFontFamily = titleFont,
                         SelectionColor = Color.Black,
                         TitleFontSize = 13,
                         Content = new DashboardWalletPage{BindingContext = vm}
@@ -84,7 +85,7 @@ namespace Victoria.DelegateApp.Portable.Views
                         AutomationId = "StepsTab",
                         BindingContext = vm,
                         Title = vm.Loc["Page_Roadmap"],
-                        TitleFontFamily = (OnPlatform<string>)Application.Current.Resources["OpenSansFont"],
+                        TitleFontFamily = titleFont,
                         SelectionColor = Color.Black,
                         TitleFontSize = 13,
                         Content = new DashboardStepsPage{BindingContext = vm}
@@ -97,7 +98,7 @@ namespace Victoria.DelegateApp.Portable.Views
                             AutomationId = "VicsTab",
                             BindingContext = vm,
                             Title = vm.Loc["Page_Vics"],
-                            TitleFontFamily = (OnPlatform<string>)Application.Current.Resources["OpenSansFont"],
+                            TitleFontFamily = titleFont,
                             SelectionColor = Color.Black,
                             TitleFontSize = 13,
                             Content = new DashboardVicsPage{BindingContext = vm}
